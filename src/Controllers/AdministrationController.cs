@@ -1,4 +1,3 @@
-using Microsoft.AspNet.WebHooks;
 using Newtonsoft.Json;
 using Syncfusion.Server.Base;
 using Syncfusion.Server.Base.ActiveDirectory;
