@@ -108,10 +108,10 @@ namespace Syncfusion.TenantManagement.Controllers
             List<string> tableList = new List<string>();
             List<string> availableConfiguredTableList = new List<string>();
             var dbSchemaDataFile = string.Empty;
-            dbSchemaDataFile = configInfo.Prefix == "BOLDBI_" ? (AppDomain.CurrentDomain.BaseDirectory + WebConfigurationManager.AppSettings["BiConfigurationPath"] + @"\" + ServerSetup.DBSchema) : AppDomain.CurrentDomain.BaseDirectory + WebConfigurationManager.AppSettings["BoldRSConfigurationPath"] + @"\" + ServerSetup.DBSchema;
+            dbSchemaDataFile = configInfo.Prefix == "BOLDBI_" ? (AppDomain.CurrentDomain.BaseDirectory + WebConfigurationManager.AppSettings["BiConfigurationPath"] + "/" + ServerSetup.DBSchema) : AppDomain.CurrentDomain.BaseDirectory + WebConfigurationManager.AppSettings["BoldRSConfigurationPath"] + "/" + ServerSetup.DBSchema;
             if (GlobalAppSettings.IsAzureApplication())
             {
-              dbSchemaDataFile = Path.GetFullPath(GlobalAppSettings.GetSiteFolderPath() +  WebConfigurationManager.AppSettings["BoldRSConfigurationPath"] + @"\") + ServerSetup.DBSchema;
+              dbSchemaDataFile = Path.GetFullPath(GlobalAppSettings.GetSiteFolderPath() +  WebConfigurationManager.AppSettings["BoldRSConfigurationPath"] + "/") + ServerSetup.DBSchema;
             }
 
             XmlDocument doc = new XmlDocument();
@@ -270,7 +270,7 @@ namespace Syncfusion.TenantManagement.Controllers
             {
                 SQLConnectionHelper objMYHelper = new SQLConnectionHelper();
                 string connectionString = objMYHelper.GenerateConnectionStringFromDBCongifuration(connectionDetails, false, !connectionDetails.IsNewDatabase).ReturnValue as string;
-                var intermediateSqlTableFilePath  = AppDomain.CurrentDomain.BaseDirectory + WebConfigurationManager.AppSettings["SystemConfigurationPath"] + @"OnPremise\" + GlobalAppSettings.GetDescription(DatabaseType.MSSQL) + @"\" + ServerSetup.SqlTables;
+                var intermediateSqlTableFilePath  = AppDomain.CurrentDomain.BaseDirectory + WebConfigurationManager.AppSettings["SystemConfigurationPath"] + "OnPremise/" + GlobalAppSettings.GetDescription(DatabaseType.MSSQL) + "/" + ServerSetup.SqlTables;
 
                 FileInfo intermediateSqlTablesFile = new FileInfo(intermediateSqlTableFilePath);
 
@@ -310,7 +310,7 @@ namespace Syncfusion.TenantManagement.Controllers
             {
                 PostgreSQLConnectionHelper objPGHelper = new PostgreSQLConnectionHelper();
                 string connectionString = objPGHelper.GenerateConnectionStringFromDBCongifuration(connectionDetails, false, !connectionDetails.IsNewDatabase).ReturnValue as string;
-                var intermediatePostgreSqlTableFilePath = AppDomain.CurrentDomain.BaseDirectory + WebConfigurationManager.AppSettings["SystemConfigurationPath"] + @"OnPremise\" + GlobalAppSettings.GetDescription(DatabaseType.PostgreSQL) + @"\" + ServerSetup.PostgreSqlTables;
+                var intermediatePostgreSqlTableFilePath = AppDomain.CurrentDomain.BaseDirectory + WebConfigurationManager.AppSettings["SystemConfigurationPath"] + "OnPremise/" + GlobalAppSettings.GetDescription(DatabaseType.PostgreSQL) + "/" + ServerSetup.PostgreSqlTables;
 
                 FileInfo intermediatePostgreSqlTablesFile = new FileInfo(intermediatePostgreSqlTableFilePath);
 
@@ -365,7 +365,7 @@ namespace Syncfusion.TenantManagement.Controllers
                     SQLConnectionHelper objMYHelper = new SQLConnectionHelper();
                     string sqlConnString;
                     sqlConnString = objMYHelper.GenerateConnectionStringFromDBCongifuration(connectionDetails, false, true).ReturnValue as string;
-                    FileInfo sqlTablesScript = new FileInfo(rootPath + WebConfigurationManager.AppSettings["SystemConfigurationPath"] + @"OnPremise\" + GlobalAppSettings.GetDescription(DatabaseType.MSSQL) + @"\" + ServerSetup.SqlTables);
+                    FileInfo sqlTablesScript = new FileInfo(rootPath + WebConfigurationManager.AppSettings["SystemConfigurationPath"] + "OnPremise/" + GlobalAppSettings.GetDescription(DatabaseType.MSSQL) + "/" + ServerSetup.SqlTables);
                     string sqlQuery = sqlTablesScript.OpenText().ReadToEnd().TrimEnd();
                     result = objMYHelper.CreateTableInDatabase(sqlConnString, sqlQuery);
                     if (!result.Status)
@@ -381,7 +381,7 @@ namespace Syncfusion.TenantManagement.Controllers
                     PostgreSQLConnectionHelper objPGHelper = new PostgreSQLConnectionHelper();
                     string pgConnString;
                     pgConnString = objPGHelper.GenerateConnectionStringFromDBCongifuration(connectionDetails, false, true).ReturnValue as string;
-                    FileInfo pgtablesScript = new FileInfo(rootPath + WebConfigurationManager.AppSettings["SystemConfigurationPath"] + @"OnPremise\" + GlobalAppSettings.GetDescription(DatabaseType.PostgreSQL) + @"\" + ServerSetup.PostgreSqlTables);
+                    FileInfo pgtablesScript = new FileInfo(rootPath + WebConfigurationManager.AppSettings["SystemConfigurationPath"] + "OnPremise/" + GlobalAppSettings.GetDescription(DatabaseType.PostgreSQL) + "/" + ServerSetup.PostgreSqlTables);
                     string pgQuery = pgtablesScript.OpenText().ReadToEnd().TrimEnd();
                     result = objPGHelper.CreateTableInDatabase(pgConnString, pgQuery);
                     if (!result.Status)

@@ -188,7 +188,7 @@ namespace Syncfusion.TenantManagement.Models
                     new UpdateColumn()
                     {
                         ColumnName = GlobalAppSettings.DBColumns.DB_TMGroup.Description,
-                        Value = groupInfo.GroupDescription.Replace("'","''")
+                        Value = groupInfo.GroupDescription
                     },
                     new UpdateColumn()
                     {

@@ -109,10 +109,10 @@ namespace Syncfusion.TenantManagement.Models
             {
                 // The source folder differs on Azure, where files are read from the site folder
                 // instead of the application base directory.
-                string appImagesDestinationPath = AppDomain.CurrentDomain.BaseDirectory + "Content\\Images\\BoldId\\Application\\";
+                string appImagesDestinationPath = AppDomain.CurrentDomain.BaseDirectory + "Content/Images/BoldId/Application/";
                 if (GlobalAppSettings.IsAzureApplication())
                 {
-                    appImagesDestinationPath = GlobalAppSettings.GetSiteFolderPath() + "\\Content\\Images\\BoldBi\\Application\\";
+                    appImagesDestinationPath = GlobalAppSettings.GetSiteFolderPath() + "/Content/Images/BoldBi/Application/";
                 }
                 // Every file in the folder is uploaded under its own file name; a missing folder
                 // throws and is logged, and files already uploaded stay in storage.

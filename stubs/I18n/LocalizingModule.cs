@@ -159,7 +159,10 @@ namespace i18n
                 _closed = true;
                 string text = _encoding.GetString(_buffer.ToArray());
                 byte[] translated = _encoding.GetBytes(Marker.Replace(text, Translate));
-                _inner.Write(translated, 0, translated.Length);
+                if (translated.Length > 0)
+                {
+                    _inner.Write(translated, 0, translated.Length);
+                }
                 _inner.Flush();
                 _inner.Close();
             }
