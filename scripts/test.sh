@@ -6,4 +6,4 @@ root="$(cd "$(dirname "$0")/.." && pwd)"
 rm -rf "$root/src/App_Data/Configuration"
 "$root/scripts/start.sh"
 cd "$root"
-dotnet test tests/TenantManagement.Tests.csproj -nologo -v q
+TM_SITE_URL="http://127.0.0.1:${PORT:-8080}" dotnet test tests/TenantManagement.Tests.csproj -nologo -v q

@@ -16,7 +16,7 @@ namespace Syncfusion.TenantManagement.Tests
             Assert.Equal("admin@example.com", admin.Rows[0][0]);
             Assert.Equal(1, admin.Rows[0][1]);
             Assert.Equal(2, Site.Query("SELECT Id FROM TM_Group").Rows.Count);
-            Assert.Equal("http://127.0.0.1:8080", Site.Query("SELECT SystemValue FROM TM_SystemSettings WHERE SystemKey = 'BaseUrl'").Rows[0][0]);
+            Assert.Equal(Site.BaseUrl, Site.Query("SELECT SystemValue FROM TM_SystemSettings WHERE SystemKey = 'BaseUrl'").Rows[0][0]);
         }
 
         [Fact]

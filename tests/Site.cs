@@ -17,8 +17,8 @@ namespace Syncfusion.TenantManagement.Tests
     /// </summary>
     public static class Site
     {
-        public const string BaseUrl = "http://127.0.0.1:8080";
-        public const string Database = "tm_tests";
+        public static readonly string BaseUrl = Environment.GetEnvironmentVariable("TM_SITE_URL") ?? "http://127.0.0.1:8080";
+        public static readonly string Database = Environment.GetEnvironmentVariable("TM_TEST_DB") ?? "tm_tests";
         public const string AdminEmail = "admin@example.com";
         public const string ServerConnection = "Host=127.0.0.1;Username=postgres;Password=postgres;Database=";
         private static readonly Lazy<JObject> Setup = new Lazy<JObject>(RunSetup);
