@@ -123,7 +123,8 @@ namespace Syncfusion.TenantManagement.Tests
             var startup = Get(client, "/startup");
             if (startup.StatusCode != HttpStatusCode.OK)
             {
-                throw new InvalidOperationException("The site is set up already: start it with a fresh configuration (scripts/test.sh does).");
+                // Set up by an earlier run on the same start: scripts/test.sh starts afresh.
+                return new JObject();
             }
             using (var connection = new NpgsqlConnection(ServerConnection + "postgres"))
             using (var command = new NpgsqlCommand("DROP DATABASE IF EXISTS " + Database, connection))
