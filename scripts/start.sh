@@ -9,6 +9,9 @@ run="$root/.run"
 "$root/scripts/install.sh"
 dotnet build "$root/TenantManagement.slnx" -nologo -v q
 "$root/scripts/services.sh"
+# The code touches ~/../Web.Config (above the site folder) after a licence key or the first OpenID settings
+# are saved, and fails when it is missing.
+[ -f "$root/Web.Config" ] || echo '<configuration />' > "$root/Web.Config"
 mkdir -p "$run/nginx"
 sed -e "s#@RUN@#$run#g; s#@SITE@#$root/src#g; s#@PORT@#$port#g; s#@FCGI@#$fcgi#g" "$root/scripts/nginx.conf" > "$run/nginx.conf"
 pkill -f "fastcgi-mono-server4.*socket=tcp:127.0.0.1:$fcgi" 2>/dev/null || true

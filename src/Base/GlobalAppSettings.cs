@@ -107,7 +107,8 @@ namespace Syncfusion.Server.Base
                 }
                 foreach (DataRow row in result.DataTable.Rows)
                 {
-                    SetProperty(settings, row.Field<string>(DBColumns.DB_SystemSettings.SystemKey), row.Field<string>(DBColumns.DB_SystemSettings.SystemValue));
+                    var key = row.Field<string>(DBColumns.DB_SystemSettings.SystemKey);
+                    SetProperty(settings, key == SystemSettingKey.EnableUserActivation.ToString() ? "ActivationType" : key, row.Field<string>(DBColumns.DB_SystemSettings.SystemValue));
                 }
                 settings.LastModifiedDate = GetSystemSettingsLastModifiedDate();
                 settings.ActualBaseUrl = string.IsNullOrWhiteSpace(settings.ActualBaseUrl) ? settings.BaseUrl : settings.ActualBaseUrl;
@@ -271,6 +272,10 @@ namespace Syncfusion.Server.Base
             if (type == typeof(string))
             {
                 property.SetValue(settings, value);
+            }
+            else if (type.IsEnum)
+            {
+                property.SetValue(settings, Enum.Parse(type, value));
             }
             else if (type == typeof(int) || type == typeof(bool) || type == typeof(double))
             {
