@@ -189,9 +189,9 @@ namespace Syncfusion.TenantManagement.Controllers
                 return this.Json(new
                 {
                     Result = true,
-                    UserCount = userList.Count(s => s.DirectoryTypeId == DirectoryType.ActiveDirectory),
-                    AdUserCount = userList.Count(s => s.DirectoryTypeId == DirectoryType.AzureActiveDirectory),
-                    AzureAdUserCount = userList.Count(s => s.DirectoryTypeId == DirectoryType.Database)
+                    UserCount = userList.Count(),
+                    AdUserCount = userList.Count(s => s.DirectoryTypeId == DirectoryType.ActiveDirectory),
+                    AzureAdUserCount = userList.Count(s => s.DirectoryTypeId == DirectoryType.AzureActiveDirectory)
                 });
             }
             catch (System.Exception exception)
