@@ -117,6 +117,17 @@ namespace Syncfusion.TenantManagement.Tests
             return id;
         }
 
+        /// <summary>
+        /// Points the site's library, called in this process, at the test database.
+        /// </summary>
+        public static void UseDatabase()
+        {
+            var unused = SetupAnswers;
+            Server.Base.GlobalAppSettings.DBSupport = Server.Base.DataClasses.DatabaseType.PostgreSQL;
+            Server.Base.GlobalAppSettings.ConnectionString = ServerConnection + Database;
+            Server.Base.GlobalAppSettings.InitializeDatabaseColumns(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../src/Configuration/DB_Schema.xml"));
+        }
+
         private static JObject RunSetup()
         {
             var client = Client();
