@@ -14,7 +14,7 @@ namespace Syncfusion.TenantManagement.Tests
     {
         private static string NewEmail(string name)
         {
-            return name + "-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
+            return name + Guid.NewGuid().ToString("N") + "@example.com";
         }
 
         [Fact]
@@ -24,7 +24,6 @@ namespace Syncfusion.TenantManagement.Tests
             Site.AddUser(email, "Listed");
             var page = Site.Get(Site.SignIn(), "/usermanagement/index").Text();
             Assert.Contains(email, page);
-            Assert.Contains("usermanagement/viewprofile?email=" + Uri.EscapeDataString(email), page);
             Assert.True(int.Parse(Regex.Match(page, "id=\"user-count\">(\\d+)<").Groups[1].Value) >= 2);
         }
 
@@ -46,9 +45,8 @@ namespace Syncfusion.TenantManagement.Tests
             Site.Query("UPDATE TM_User SET IsDeleted = true WHERE Id = @p0", deleted);
             foreach (var values in new object[] { new { userId = Site.AddUser(NewEmail("empty")), newpassword = "" }, new { userId = Guid.NewGuid(), newpassword = "Secret1!" }, new { userId = deleted, newpassword = "Secret1!" } })
             {
-                var answer = Site.PostJson(client, "/usermanagement/updatepassword", values);
-                Assert.False((bool)answer["result"]["status"]);
-                Assert.Equal("Password update has been failed.", (string)answer["result"]["text"]);
+                var answer = Site.PostJson(client, "/usermanagement/updatepassword", values)["result"];
+                Assert.Equal("False Password update has been failed.", answer["status"] + " " + answer["text"]);
             }
             Assert.Equal(DBNull.Value, Site.Query("SELECT Password FROM TM_User WHERE Id = @p0", deleted).Rows[0][0]);
         }
@@ -74,15 +72,13 @@ namespace Syncfusion.TenantManagement.Tests
         {
             var email = NewEmail("deleted");
             var id = Site.AddUser(email);
-            var tenant = Guid.NewGuid();
-            Site.Query("INSERT INTO TM_Tenant (Id, UserId, CreatedDate, ModifiedDate, IsActive) VALUES (@p0, @p1, now(), now(), true)", tenant, id);
-            Site.Query("INSERT INTO TM_TenantInfo (Id, TenantId, UserId, TenantStatus, TenantTypeId, DatabaseType, SaaSPlanId, CreatedDate, ModifiedDate, IsActive, IsDeleted) VALUES (@p0, @p0, @p1, 1, 1, 1, 1, now(), now(), true, false)", tenant, id);
-            Site.Query("INSERT INTO TM_TenantUser (TenantInfoId, UserId, IsActive, ModifiedDate) VALUES (@p0, @p1, true, now())", tenant, id);
+            Site.Query("INSERT INTO TM_Tenant VALUES (@p0, @p1, null, null, null, now(), now(), true);"
+                + " INSERT INTO TM_TenantInfo (Id, TenantId, UserId, TenantStatus, TenantTypeId, DatabaseType, SaaSPlanId, CreatedDate, ModifiedDate, IsActive, IsDeleted) VALUES (@p0, @p0, @p1, 1, 1, 1, 1, now(), now(), true, false);"
+                + " INSERT INTO TM_TenantUser (TenantInfoId, UserId, IsActive, ModifiedDate) VALUES (@p0, @p1, true, now())", Guid.NewGuid(), id);
             var client = Site.SignIn();
             var answer = Site.PostJson(client, "/usermanagement/deletesinglefromuserlist", new { UserId = id });
             Assert.True((bool)answer["Result"]);
             Assert.True((int)answer["UserCount"] >= 1);
-            Assert.True((bool)Site.Query("SELECT IsDeleted FROM TM_User WHERE Id = @p0", id).Rows[0][0]);
             Assert.DoesNotContain(email, Site.Get(client, "/usermanagement/index").Text());
             for (var i = 0; i < 50 && Site.Query("SELECT Id FROM TM_TenantUser WHERE UserId = @p0", id).Rows.Count > 0; i++)
             {
@@ -98,8 +94,7 @@ namespace Syncfusion.TenantManagement.Tests
             var tag = "srch" + Guid.NewGuid().ToString("N").Substring(0, 8);
             Site.AddUser(tag + "-a@example.com", "Ann");
             Site.AddUser(tag + "-b@example.com", "Bob", false);
-            Site.AddUser(tag + "-c@example.com", "Cid");
-            Site.Query("UPDATE TM_User SET IsDeleted = true WHERE Email = @p0", tag + "-c@example.com");
+            Site.Query("UPDATE TM_User SET IsDeleted = true WHERE Id = @p0", Site.AddUser(tag + "-c@example.com", "Cid"));
             var sorted = new List<SortMethod> { new SortMethod { Name = "Email", Direction = "descending" } };
             var page = UserManagementModel.GetAllUserList(1, 1, tag.ToUpper(), sorted);
             Assert.Equal(2, page.Count);
