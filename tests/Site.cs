@@ -68,8 +68,21 @@ namespace Syncfusion.TenantManagement.Tests
         /// </summary>
         public static HttpClient SignIn(string email = AdminEmail)
         {
-            var unused = SetupAnswers;
             var client = Client();
+            var answer = SignInAnswer(client, email);
+            if (answer.StatusCode != HttpStatusCode.Found || answer.Headers.Location.ToString().Contains("login"))
+            {
+                throw new InvalidOperationException("Sign-in failed for " + email + ": " + answer.StatusCode);
+            }
+            return client;
+        }
+
+        /// <summary>
+        /// The site's answer to the code the provider posts back, for the email, on this client.
+        /// </summary>
+        public static HttpResponseMessage SignInAnswer(HttpClient client, string email)
+        {
+            var unused = SetupAnswers;
             var toProvider = Post(client, "/accounts/login", null).Headers.Location;
             var query = System.Web.HttpUtility.ParseQueryString(toProvider.Query);
             var form = query.AllKeys.ToDictionary(k => k, k => query[k]);
@@ -78,13 +91,8 @@ namespace Syncfusion.TenantManagement.Tests
             {
                 var page = provider.PostAsync(toProvider.GetLeftPart(UriPartial.Path), new FormUrlEncodedContent(form)).Result.Text();
                 var code = Regex.Match(page, "name=\"code\" value=\"([^\"]*)\"").Groups[1].Value;
-                var answer = Post(client, "/accounts/login", new { code = code, state = query["state"] });
-                if (answer.StatusCode != HttpStatusCode.Found || answer.Headers.Location.ToString().Contains("login"))
-                {
-                    throw new InvalidOperationException("Sign-in failed for " + email + ": " + answer.StatusCode);
-                }
+                return Post(client, "/accounts/login", new { code = code, state = query["state"] });
             }
-            return client;
         }
 
         public static DataTable Query(string sql, params object[] values)

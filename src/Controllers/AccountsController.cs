@@ -127,7 +127,7 @@ namespace Syncfusion.TenantManagement.Controllers
 
                 if (_userManagement.IsTenantMangementUser((HttpContext.User.Identity as ServerPrincipal).UserId))
                 {
-                    return RedirectToAction("tenants", "tenantsmanagement");
+                    return RedirectToAction("Sites", "tenantsmanagement");
                 }
                 else
                 {
@@ -142,8 +142,6 @@ namespace Syncfusion.TenantManagement.Controllers
             {
                 return RedirectToAction("startup", "ServerConfiguration");
             }
-
-            LoginPath = string.IsNullOrWhiteSpace(Request["returnUrl"]) ? LoginPath : Request.Url.GetLeftPart(UriPartial.Authority) + "/login?returnUrl=" + Request["returnUrl"];
 
             if (!HttpContext.User.Identity.IsAuthenticated)
             {
