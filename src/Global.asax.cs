@@ -39,7 +39,8 @@ namespace Syncfusion.TenantManagement
             routes.MapMvcAttributeRoutes();
             routes.MapRoute("Login", "login", new { controller = "Accounts", action = "Login" });
             routes.MapRoute("Startup", "startup", new { controller = "ServerConfiguration", action = "Startup" });
-            routes.MapRoute("Default", "{controller}/{action}/{id}", new { controller = "Home", action = "Homepage", id = UrlParameter.Optional });
+            routes.MapRoute("Home", "", new { controller = "Home", action = "Homepage" });
+            routes.MapRoute("Default", "{controller}/{action}/{id}", new { action = "Index", id = UrlParameter.Optional });
         }
 
         /// <summary>
