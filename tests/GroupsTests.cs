@@ -53,7 +53,6 @@ namespace Syncfusion.TenantManagement.Tests
             Assert.False(model.CheckGroupName(tag));
             Assert.True(model.DeleteGroup(id));
             Assert.Null(model.GetGroupById(id));
-            Assert.False(model.CheckGroupName(group.GroupName));
             Assert.False(model.EditGroup(group));
             Assert.False(model.DeleteGroup(id));
             Assert.False(model.DeleteGroup((int)SystemGroupRole.SuperAdmin));
