@@ -31,6 +31,7 @@ namespace Syncfusion.TenantManagement.Models
                 return;
             }
             context.Session["displayname"] = user.DisplayName;
+            context.Session["displayName"] = user.DisplayName;
             context.Session["emailaddress"] = user.Email;
             context.Session["userid"] = user.UserId;
             context.Session["AdminType"] = new GlobalAppSettings().IsAdmin(user.UserId) ? AdminType.TenantOwner : AdminType.TenantManager;
