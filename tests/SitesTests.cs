@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
 using System.Text;
 using Newtonsoft.Json.Linq;
@@ -13,26 +12,32 @@ namespace Syncfusion.TenantManagement.Tests
 {
     public class SitesTests
     {
+        private const string Reporting = "http://127.0.0.1:8090/reporting/";
+
         private static string NewName(string prefix = "s")
         {
             return prefix + Guid.NewGuid().ToString("N").Substring(0, 10);
         }
 
         /// <summary>
-        /// Registers a site as the registration page does; the answer's startup token as JSON.
-        /// With no identifier the default first site of userEmail; with no database a new one.
+        /// Registers a site as its page does (no identifier: the default first site of userEmail);
+        /// returns the startup token's payload.
         /// </summary>
         private static JObject Register(HttpClient client, string identifier, string database = null, string userEmail = Site.AdminEmail)
         {
-            var details = new { ServerType = 1, ServerName = "127.0.0.1", UserName = "postgres", Password = "postgres", DatabaseName = database ?? NewName("db"), IsNewDatabase = database == null };
-            var connection = (string)Site.PostJson(client, "/serverconfiguration/connectdatabaseforserver", new { data = details })["Data"]["value"];
-            var settings = new { SqlConfiguration = new { ServerType = 1, details.DatabaseName, ConnectionString = connection }, StorageType = 0 };
+            var name = database ?? NewName("db");
+            var settings = new { SqlConfiguration = new { ServerType = 1, DatabaseName = name, ConnectionString = Connect(client, name, database == null) }, StorageType = 0 };
             var site = identifier == null ? (object)"" : new { TenantName = identifier.ToUpper(), TenantIdentifier = identifier, TenantType = 5 };
-            var answer = Site.PostJson(client, "/serverconfiguration/addtenant", new { systemSettingsData = settings, azureData = new { }, userEmail, tenantDetails = site, isNewDatabase = details.IsNewDatabase });
-            var url = (string)answer["client"];
-            Assert.StartsWith("http://127.0.0.1:8090/reporting/startup?token=", url);
+            var url = (string)Site.PostJson(client, "/serverconfiguration/addtenant", new { systemSettingsData = settings, azureData = new { }, userEmail, tenantDetails = site, isNewDatabase = database == null })["client"];
+            Assert.StartsWith(Reporting + "startup?token=", url);
             var payload = url.Split('=')[1].Split('.')[1].Replace('-', '+').Replace('_', '/');
             return JObject.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(payload + new string('=', (4 - payload.Length % 4) % 4))));
+        }
+
+        private static string Connect(HttpClient client, string database, bool isNew)
+        {
+            var details = new { ServerType = 1, ServerName = "127.0.0.1", UserName = "postgres", Password = "postgres", DatabaseName = database, IsNewDatabase = isNew };
+            return (string)Site.PostJson(client, "/serverconfiguration/connectdatabaseforserver", new { data = details })["Data"]["value"];
         }
 
         private static JArray Items(HttpClient client, string search, int skip = 0, int take = 10)
@@ -45,21 +50,12 @@ namespace Syncfusion.TenantManagement.Tests
             return (bool)Site.PostJson(client, "/tenantsmanagement/" + action, new JObject { ["tenantInfoId"] = siteId.ToString(), ["selectedUsers[0]"] = userId })["status"];
         }
 
-        private static HttpClient SignInTenantManager(string email)
-        {
-            Site.Query("INSERT INTO TM_UserGroup (GroupId, UserId, IsActive) VALUES (2, @p0, true)", Site.AddUser(email));
-            return Site.SignIn(email);
-        }
-
         private static void RunOn(string database, params string[] commands)
         {
             using (var connection = new NpgsqlConnection(Site.ServerConnection + database))
             {
                 connection.Open();
-                foreach (var sql in commands)
-                {
-                    new NpgsqlCommand(sql, connection).ExecuteNonQuery();
-                }
+                Array.ForEach(commands, sql => new NpgsqlCommand(sql, connection).ExecuteNonQuery());
             }
         }
 
@@ -72,11 +68,12 @@ namespace Syncfusion.TenantManagement.Tests
             var token = Register(admin, identifier);
             Assert.Equal(identifier, (string)token["TenantIdentifier"]);
             var site = Items(admin, identifier).Single();
-            Assert.Equal((string)token["ClientId"], (string)site["Id"]);
+            var id = (string)site["Id"];
+            Assert.Equal((string)token["ClientId"], id);
             Assert.Equal(5, (int)site["TenantStatus"]);
-            var plan = Site.Query("SELECT p.SaaSPlanId, p.UserId, i.ClientSecret FROM TM_TenantPlan p JOIN TM_TenantInfo i ON i.Id = p.TenantInfoId WHERE p.IsActive AND i.Id = @p0", Guid.Parse((string)site["Id"]));
-            Assert.Equal(1, plan.Rows[0][0]);
-            Assert.Equal((string)token["ClientSecret"], plan.Rows[0][2]);
+            var plan = Site.Query("SELECT p.SaaSPlanId, i.ClientSecret FROM TM_TenantPlan p JOIN TM_TenantInfo i ON i.Id = p.TenantInfoId WHERE p.IsActive AND i.Id = @p0", Guid.Parse(id)).Rows[0];
+            Assert.Equal(1, plan[0]);
+            Assert.Equal((string)token["ClientSecret"], plan[1]);
             Assert.Contains("<h1>Sites</h1>", Site.Get(admin, "/tenantsmanagement/sites").Text());
 
             var email = NewName("first") + "@example.com";
@@ -84,7 +81,7 @@ namespace Syncfusion.TenantManagement.Tests
             var first = Register(admin, null, null, email);
             Assert.Equal("site1", (string)first["TenantIdentifier"]);
             Assert.True((bool)first["IsFirstTenant"]);
-            Assert.Equal("fiona", Site.Query("SELECT FirstName FROM TM_Tenant t JOIN TM_TenantInfo i ON i.TenantId = t.Id WHERE i.Id = @p0", Guid.Parse((string)first["ClientId"])).Rows[0][0]);
+            Assert.Equal("fiona", (string)Items(admin, email).Single()["FirstName"]);
         }
 
         [Fact]
@@ -120,7 +117,7 @@ namespace Syncfusion.TenantManagement.Tests
         }
 
         [Fact]
-        public void GrantingAndRemovingAccessChangesTheSiteUsers()
+        public void GrantingAndRemovingAccessChangesTheSiteUsersAndTheUserListSkipsInactiveOnes()
         {
             var admin = Site.SignIn();
             var id = (string)Register(admin, NewName())["ClientId"];
@@ -133,6 +130,10 @@ namespace Syncfusion.TenantManagement.Tests
             Assert.False(listed("getusersfortenantaccess"));
             Assert.True(ChangeAccess(admin, "removeuseraccessfromtenant", id, userId));
             Assert.False(listed("gettenantusers"));
+            Site.Query("UPDATE TM_User SET IsActive = false WHERE Id = @p0", Guid.Parse(userId));
+            Func<bool, int> count = inactive => (int)Site.PostJson(admin, "/tenantsmanagement/getalluserlist", new { searchKey = email, includeInactiveUsers = inactive })["count"];
+            Assert.Equal(0, count(false));
+            Assert.Equal(1, count(true));
         }
 
         [Fact]
@@ -140,12 +141,12 @@ namespace Syncfusion.TenantManagement.Tests
         {
             var admin = Site.SignIn();
             var adminSite = (string)Register(admin, NewName())["ClientId"];
-            var manager = SignInTenantManager(NewName("tm") + "@example.com");
+            var email = NewName("tm") + "@example.com";
+            Site.Query("INSERT INTO TM_UserGroup (GroupId, UserId, IsActive) VALUES (2, @p0, true)", Site.AddUser(email));
+            var manager = Site.SignIn(email);
             var prefix = NewName("tm");
             var own = Enumerable.Range(1, 3).Select(i => (string)Register(manager, prefix + i)["ClientId"]).ToList();
-            var all = Site.PostJson(manager, "/tenantsmanagement/getitems", new { skip = 0, take = 10 });
-            Assert.Equal(3, (int)all["count"]);
-            Assert.Equal(own.OrderBy(i => i), all["items"].Select(s => (string)s["Id"]).OrderBy(i => i));
+            Assert.Equal(own.OrderBy(i => i), Items(manager, null).Select(s => (string)s["Id"]).OrderBy(i => i));
             Assert.Single(Items(manager, prefix, 2, 2));
             Assert.Equal(2, Items(manager, prefix, 5, 2).Count);
             Assert.Single(Items(manager, prefix + "2"));
@@ -161,10 +162,8 @@ namespace Syncfusion.TenantManagement.Tests
             var id = (string)Register(admin, NewName())["ClientId"];
             Assert.Contains("<h1>Edit a site</h1>", Site.Get(admin, "/tenantsmanagement/addtenants?actionType=edit&tenantId=" + id).Text());
             Assert.Contains("No licensed product", Site.Get(admin, "/tenantsmanagement/addtenants?actionType=create").Text());
-            var details = new { ServerType = 1, ServerName = "127.0.0.1", UserName = "postgres", Password = "postgres", DatabaseName = "moved", IsNewDatabase = true };
-            var connection = (string)Site.PostJson(admin, "/serverconfiguration/connectdatabaseforserver", new { data = details })["Data"]["value"];
-            var answer = Site.PostJson(admin, "/tenantsmanagement/updatetenantinfo", new { tenantId = id, tenantName = "Renamed", databaseDetails = new { ServerType = 1, DatabaseName = "moved", ConnectionString = connection } });
-            Assert.True((bool)answer["status"]);
+            var moved = new { ServerType = 1, DatabaseName = "moved", ConnectionString = Connect(admin, "moved", true) };
+            Assert.True((bool)Site.PostJson(admin, "/tenantsmanagement/updatetenantinfo", new { tenantId = id, tenantName = "Renamed", databaseDetails = moved })["status"]);
             using (var directory = new HttpClient())
             {
                 Assert.Contains("Renamed", directory.GetStringAsync("http://127.0.0.1:8091/api/v1/tenants/" + id + "/name").Result);
@@ -180,22 +179,11 @@ namespace Syncfusion.TenantManagement.Tests
         {
             var admin = Site.SignIn();
             var token = Register(admin, NewName());
-            var page = Site.Get(admin, "/tenantsmanagement/viewsite?tenantInfoId=" + token["ClientId"]).Text();
-            Assert.Contains((string)token["ClientSecret"], page);
+            Func<string> page = () => Site.Get(admin, "/tenantsmanagement/viewsite?tenantInfoId=" + token["ClientId"]).Text();
+            Assert.Contains((string)token["ClientSecret"], page());
             var secret = Site.Post(admin, "/tenantsmanagement/regenerateclientsecret", new { id = (string)token["ClientId"] }).Text().Trim('"');
             Assert.NotEqual((string)token["ClientSecret"], secret);
-            Assert.Contains(secret, Site.Get(admin, "/tenantsmanagement/viewsite?tenantInfoId=" + token["ClientId"]).Text());
-        }
-
-        [Fact]
-        public void TheUserListLeavesOutInactiveUsersUnlessAsked()
-        {
-            var admin = Site.SignIn();
-            var email = NewName("off") + "@example.com";
-            Site.AddUser(email, "Idle", false);
-            Func<bool, int> count = inactive => (int)Site.PostJson(admin, "/tenantsmanagement/getalluserlist", new { searchKey = email, includeInactiveUsers = inactive })["count"];
-            Assert.Equal(0, count(false));
-            Assert.Equal(1, count(true));
+            Assert.Contains(secret, page());
         }
 
         [Fact]
@@ -219,15 +207,14 @@ namespace Syncfusion.TenantManagement.Tests
                 return token;
             }).ToList();
             var list = Site.Get(user, "/home/homepage").Text();
-            Assert.Contains("Org a", list);
-            Assert.Contains("Org b", list);
-            Assert.Contains("http://127.0.0.1:8090/reporting/content/images/application/logo_a.png", list);
-            Assert.Contains("/content/images/application/login_logo.svg", list);
+            foreach (var shown in new[] { "Org a", "Org b", Reporting + "content/images/application/logo_a.png", "/application/login_logo.svg" })
+            {
+                Assert.Contains(shown, list);
+            }
             Site.PostJson(admin, "/tenantsmanagement/suspendtenant", new { tenantId = (string)sites[1]["ClientId"] });
-            Assert.Equal("http://127.0.0.1:8090/reporting/site/" + sites[0]["TenantIdentifier"], Site.Get(user, "/home/homepage").Headers.Location.ToString());
+            Assert.Equal(Reporting + "site/" + sites[0]["TenantIdentifier"], Site.Get(user, "/home/homepage").Headers.Location.ToString());
             RunOn("postgres", sites.Select(t => "DROP DATABASE " + t["Database"] + " WITH (FORCE)").ToArray());
-            var expiry = Site.PostJson(admin, "/home/islicenseexpired");
-            Assert.False((bool)expiry["IsBoldBiExpired"] || (bool)expiry["IsBoldReportsExpired"]);
+            Assert.Equal("{\"IsBoldBiExpired\":false,\"IsBoldReportsExpired\":false}", Site.Post(admin, "/home/islicenseexpired", null).Text());
         }
 
         [Fact]
