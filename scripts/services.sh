@@ -12,9 +12,9 @@ for i in $(seq 1 30); do pg_isready -h 127.0.0.1 -q && break; sleep 1; done
 su postgres -c "psql -q -c \"ALTER USER postgres PASSWORD 'postgres'\"" >/dev/null
 if ! curl -s -o /dev/null http://127.0.0.1:10000/ 2>/dev/null; then
     mkdir -p "$run/azurite"
-    nohup "$root/.tools/node_modules/.bin/azurite-blob" --blobHost 127.0.0.1 --location "$run/azurite" --skipApiVersionCheck --loose >"$run/azurite.log" 2>&1 &
+    setsid nohup "$root/.tools/node_modules/.bin/azurite-blob" --blobHost 127.0.0.1 --location "$run/azurite" --skipApiVersionCheck --loose >"$run/azurite.log" 2>&1 &
 fi
 if [ -f "$root/stubs/StandIns/bin/StandIns.exe" ] && ! curl -s -o /dev/null http://127.0.0.1:8091/ 2>/dev/null; then
-    nohup mono "$root/stubs/StandIns/bin/StandIns.exe" >"$run/standins.log" 2>&1 &
+    setsid nohup mono "$root/stubs/StandIns/bin/StandIns.exe" >"$run/standins.log" 2>&1 &
 fi
 for i in $(seq 1 30); do curl -s -o /dev/null http://127.0.0.1:10000/ && break; sleep 1; done

@@ -14,8 +14,8 @@ sed -e "s#@RUN@#$run#g; s#@SITE@#$root/src#g; s#@PORT@#$port#g; s#@FCGI@#$fcgi#g
 pkill -f "fastcgi-mono-server4.*socket=tcp:127.0.0.1:$fcgi" 2>/dev/null || true
 while pgrep -f "fastcgi-mono-server4.*socket=tcp:127.0.0.1:$fcgi" >/dev/null; do sleep 1; done
 nginx -c "$run/nginx.conf" -s stop 2>/dev/null || true
-nohup fastcgi-mono-server4 /applications=/:"$root/src" /socket=tcp:127.0.0.1:$fcgi >"$run/fastcgi.log" 2>&1 &
-nohup nginx -c "$run/nginx.conf" >"$run/nginx.log" 2>&1 &
+setsid nohup fastcgi-mono-server4 /applications=/:"$root/src" /socket=tcp:127.0.0.1:$fcgi >"$run/fastcgi.log" 2>&1 &
+setsid nohup nginx -c "$run/nginx.conf" >"$run/nginx.log" 2>&1 &
 for i in $(seq 1 90); do
     code=$(curl -s -o /dev/null -w "%{http_code}" http://127.0.0.1:$port/ || true)
     [ "$code" != "000" ] && [ "$code" != "502" ] && break
