@@ -3,18 +3,18 @@
 # with PostgreSQL, azurite and the stand-ins of stubs/.
 set -e
 port="${PORT:-8080}"
-fcgi="${FCGI_PORT:-9000}"
 root="$(cd "$(dirname "$0")/.." && pwd)"
 run="$root/.run"
 "$root/scripts/install.sh"
 dotnet build "$root/TenantManagement.slnx" -nologo -v q
 "$root/scripts/services.sh"
 mkdir -p "$run/nginx"
-sed -e "s#@RUN@#$run#g; s#@SITE@#$root/src#g; s#@PORT@#$port#g; s#@FCGI@#$fcgi#g" "$root/scripts/nginx.conf" > "$run/nginx.conf"
-pkill -f "fastcgi-mono-server4.*socket=tcp:127.0.0.1:$fcgi" 2>/dev/null || true
-while pgrep -f "fastcgi-mono-server4.*socket=tcp:127.0.0.1:$fcgi" >/dev/null; do sleep 1; done
+sed -e "s#@RUN@#$run#g; s#@SITE@#$root/src#g; s#@PORT@#$port#g" "$root/scripts/nginx.conf" > "$run/nginx.conf"
+pkill -f "fastcgi-mono-server4.*socket=unix:$run/fastcgi.sock" 2>/dev/null || true
+while pgrep -f "fastcgi-mono-server4.*socket=unix:$run/fastcgi.sock" >/dev/null; do sleep 1; done
+rm -f "$run/fastcgi.sock"
 nginx -c "$run/nginx.conf" -s stop 2>/dev/null || true
-setsid nohup fastcgi-mono-server4 /applications=/:"$root/src" /socket=tcp:127.0.0.1:$fcgi >"$run/fastcgi.log" 2>&1 &
+setsid nohup fastcgi-mono-server4 /applications=/:"$root/src" /socket=unix:"$run/fastcgi.sock" >"$run/fastcgi.log" 2>&1 &
 setsid nohup nginx -c "$run/nginx.conf" >"$run/nginx.log" 2>&1 &
 for i in $(seq 1 90); do
     code=$(curl -s -o /dev/null -w "%{http_code}" http://127.0.0.1:$port/ || true)
