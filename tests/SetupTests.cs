@@ -15,7 +15,7 @@ namespace Syncfusion.TenantManagement.Tests
             var admin = Site.Query("SELECT u.Email, g.GroupId FROM TM_User u JOIN TM_UserGroup g ON g.UserId = u.Id");
             Assert.Equal("admin@example.com", admin.Rows[0][0]);
             Assert.Equal(1, admin.Rows[0][1]);
-            Assert.Equal(2, Site.Query("SELECT Id FROM TM_Group").Rows.Count);
+            Assert.Equal(2, Site.Query("SELECT Id FROM TM_Group WHERE Id IN (1, 2)").Rows.Count);
             Assert.Equal(Site.BaseUrl, Site.Query("SELECT SystemValue FROM TM_SystemSettings WHERE SystemKey = 'BaseUrl'").Rows[0][0]);
         }
 

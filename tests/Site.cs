@@ -155,7 +155,7 @@ namespace Syncfusion.TenantManagement.Tests
             var answers = new JObject();
             answers["connect"] = PostJson(client, "/serverconfiguration/connectdatabase", new { data = details });
             answers["generate"] = PostJson(client, "/serverconfiguration/generatedatabase", new { data = details });
-            var settings = new { SqlConfiguration = new { ServerType = 1, DatabaseName = Database, ConnectionString = (string)answers["generate"]["Data"]["value"] }, StorageType = 0 };
+            var settings = new { SqlConfiguration = new { ServerType = 1, DatabaseName = Database, ConnectionString = (string)answers["generate"]["Data"]["value"] }, StorageType = 0, TimeZone = TimeZoneInfo.Local.Id };
             var admin = new { FirstName = "ada", LastName = "admin", Email = "Admin@Example.com", Password = "Secret123!" };
             answers["settings"] = PostJson(client, "/serverconfiguration/setsystemsettings", new { systemSettingsData = settings, azureData = new { }, appDetails = new { }, globalAdminDetails = admin });
             return answers;
