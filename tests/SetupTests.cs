@@ -17,6 +17,11 @@ namespace Syncfusion.TenantManagement.Tests
             Assert.Equal(1, admin.Rows[0][1]);
             Assert.Equal(2, Site.Query("SELECT Id FROM TM_Group WHERE Id IN (1, 2)").Rows.Count);
             Assert.Equal(Site.BaseUrl, Site.Query("SELECT SystemValue FROM TM_SystemSettings WHERE SystemKey = 'BaseUrl'").Rows[0][0]);
+            Assert.Equal("Site Management Server", Site.Query("SELECT SystemValue FROM TM_SystemSettings WHERE SystemKey = 'OrganizationName'").Rows[0][0]);
+            using (var sitesServer = new System.Net.Http.HttpClient())
+            {
+                Assert.NotEqual(0, (int)Newtonsoft.Json.Linq.JObject.Parse(sitesServer.GetStringAsync("http://127.0.0.1:8093/api/refresh-system-settings").Result)["Refreshes"]);
+            }
         }
 
         [Fact]

@@ -243,16 +243,14 @@ namespace Syncfusion.Server.Base
             return new CoreLicenseSettings { Products = new System.Collections.Generic.List<Product>(), Email = string.Empty };
         }
 
+        /// <summary>
+        /// The settings shipped for the time before setup, read from the configuration folder.
+        /// </summary>
         private static SystemSettings DefaultSystemSettings()
         {
-            return new SystemSettings
-            {
-                OrganizationName = BrandingDisplayName,
-                WelcomeNoteText = "Welcome to " + BrandingDisplayName,
-                InstallationFolder = AppDomain.CurrentDomain.BaseDirectory,
-                CopyrightInformation = string.Empty,
-                IsShowPoweredBySyncfusion = true
-            };
+            var settings = new SystemSettingsSerializer().Deserialize(AppDomain.CurrentDomain.BaseDirectory + WebConfigurationManager.AppSettings["SystemConfigurationPath"] + "DefaultSettings.json", true) ?? new SystemSettings();
+            settings.InstallationFolder = settings.InstallationFolder ?? AppDomain.CurrentDomain.BaseDirectory;
+            return settings;
         }
 
         private static string Value(System.Collections.Generic.Dictionary<string, string> rows, SystemSettingKey key)

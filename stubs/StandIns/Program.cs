@@ -1,5 +1,6 @@
 // Stand-in servers for services that can't be had on this machine: the identity provider (a
-// sign-in and directory service, on 127.0.0.1:8091) and the Azure AD directory (127.0.0.1:8092).
+// sign-in and directory service, on 127.0.0.1:8091), the Azure AD directory (127.0.0.1:8092) and the
+// sites' server (127.0.0.1:8093), which the site asks to reload its system settings.
 // They keep their data in memory and answer only the calls the site makes.
 using System;
 using System.IO;
@@ -15,9 +16,30 @@ namespace StandIns
         {
             Serve("http://127.0.0.1:8091/", new IdentityProvider().Handle);
             Serve("http://127.0.0.1:8092/", new AzureDirectory().Handle);
-            Console.WriteLine("Stand-ins listening on 8091 and 8092");
+            Serve("http://127.0.0.1:8093/", SitesServer);
+            Console.WriteLine("Stand-ins listening on 8091, 8092 and 8093");
             Thread.Sleep(Timeout.Infinite);
         }
+
+        /// <summary>
+        /// Counts the reload requests; GET answers the count, so a test can see one arrive.
+        /// </summary>
+        private static void SitesServer(HttpListenerContext context)
+        {
+            if (context.Request.Url.AbsolutePath != "/api/refresh-system-settings")
+            {
+                Write(context, 404, "text/plain", "Not found");
+                return;
+            }
+            if (context.Request.HttpMethod == "POST")
+            {
+                Body(context);
+                Interlocked.Increment(ref _refreshes);
+            }
+            Write(context, 200, "application/json", "{\"Status\":true,\"Refreshes\":" + _refreshes + "}");
+        }
+
+        private static int _refreshes;
 
         private static void Serve(string prefix, Action<HttpListenerContext> handle)
         {
