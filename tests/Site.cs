@@ -24,7 +24,8 @@ namespace Syncfusion.TenantManagement.Tests
         private static readonly Lazy<JObject> Setup = new Lazy<JObject>(RunSetup);
 
         /// <summary>
-        /// The answers of the first-run setup (ConnectDatabase, GenerateDatabase, SetSystemSettings).
+        /// The answers of the first-run setup (ConnectDatabase, GenerateDatabase, SetSystemSettings), and the
+        /// progress messages a connection in the group "tenant-deployment" received meanwhile.
         /// </summary>
         public static JObject SetupAnswers
         {
@@ -157,7 +158,11 @@ namespace Syncfusion.TenantManagement.Tests
             answers["generate"] = PostJson(client, "/serverconfiguration/generatedatabase", new { data = details });
             var settings = new { SqlConfiguration = new { ServerType = 1, DatabaseName = Database, ConnectionString = (string)answers["generate"]["Data"]["value"] }, StorageType = 0, TimeZone = TimeZoneInfo.Local.Id };
             var admin = new { FirstName = "ada", LastName = "admin", Email = "Admin@Example.com", Password = "Secret123!" };
+            var hub = Client();
+            var connectionId = (string)PostJson(hub, "/signalr/connect")["connectionId"];
+            Post(hub, "/signalr/invoke", new { hub = "ProgressHub", method = "AddTenantGroup", connectionId, args = new[] { "tenant-deployment" } });
             answers["settings"] = PostJson(client, "/serverconfiguration/setsystemsettings", new { systemSettingsData = settings, azureData = new { }, appDetails = new { }, globalAdminDetails = admin });
+            answers["progress"] = JArray.Parse(Get(hub, "/signalr/poll?connectionId=" + connectionId).Text());
             return answers;
         }
     }
