@@ -39,6 +39,8 @@ namespace Syncfusion.TenantManagement
             routes.MapMvcAttributeRoutes();
             routes.MapRoute("Login", "login", new { controller = "Accounts", action = "Login" });
             routes.MapRoute("Startup", "startup", new { controller = "ServerConfiguration", action = "Startup" });
+            routes.Add("Content", new Route("content/{*path}", new RouteValueDictionary(new { controller = "FileDownload", action = "ContentRedirection" }), new HostRouteHandler()));
+            routes.MapRoute("Downloads", "downloads/{userId}/{fileName}", new { controller = "SupportFileDownload", action = "SupportFileDownload" });
             routes.MapRoute("Default", "{controller}/{action}/{id}", new { controller = "Home", action = "Homepage", id = UrlParameter.Optional });
         }
 

@@ -60,11 +60,11 @@ namespace Syncfusion.TenantManagement.Controllers
             }
             //Download from local if storage mode is local file storage        
 
-            LogExtension.LogInfo(GlobalAppSettings.SystemSettings.BaseUrl, "File name with path" + new FilePathResult(GlobalAppSettings.GetAppDataFolderPath() + "\\" + path, mimeType), MethodBase.GetCurrentMethod(), "");
-            var appDataFolder = GlobalAppSettings.GetAppDataFolderPath().TrimEnd('\\') + "\\";
-            var filePath = appDataFolder + path;
-            // Resolving both paths stops "..\" segments from escaping the app data folder. The
-            // trailing backslash on the folder keeps a sibling such as "App_Data2" from passing
+            LogExtension.LogInfo(GlobalAppSettings.SystemSettings.BaseUrl, "File name with path" + new FilePathResult(GlobalAppSettings.GetAppDataFolderPath() + path.Replace('\\', '/'), mimeType), MethodBase.GetCurrentMethod(), "");
+            var appDataFolder = GlobalAppSettings.GetAppDataFolderPath().TrimEnd('/') + "/";
+            var filePath = appDataFolder + path.Replace('\\', '/');
+            // Resolving both paths stops ".." segments from escaping the app data folder. The
+            // trailing separator on the folder keeps a sibling such as "App_Data2" from passing
             // the prefix test.
             if (!Path.GetFullPath(filePath).StartsWith(Path.GetFullPath(appDataFolder), StringComparison.OrdinalIgnoreCase))
             {

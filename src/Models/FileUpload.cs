@@ -8,8 +8,9 @@ using Syncfusion.Server.Base.Resources.Storage;
 namespace Syncfusion.TenantManagement.Models
 {
     /// <summary>
-    /// Saves posted files where FileDownloadController.ContentRedirection serves them: the
-    /// app-data folder, or the blob container when the storage is Azure blob.
+    /// Saves posted files where FileDownloadController.ContentRedirection serves them (the
+    /// "content/..." URLs): the app-data folder's Content folder, or the blob container when the
+    /// storage is Azure blob.
     /// </summary>
     public class FileUpload : IHttpHandler
     {
@@ -19,13 +20,13 @@ namespace Syncfusion.TenantManagement.Models
         }
 
         /// <summary>
-        /// Stores each posted file under the folder named by the request value "path" (default
-        /// "Uploads") and answers the stored paths as JSON; a folder that leaves the app-data
-        /// folder answers 400.
+        /// Stores each posted file under Content/ and the folder named by the request value "path"
+        /// (default "Uploads") and answers the files' URLs as JSON; a folder that leaves the
+        /// app-data folder answers 400.
         /// </summary>
         public void ProcessRequest(HttpContext context)
         {
-            var folder = (context.Request["path"] ?? "Uploads").Replace('\\', '/').Trim('/');
+            var folder = ("Content/" + (context.Request["path"] ?? "Uploads").Replace('\\', '/').Trim('/')).TrimEnd('/');
             var appDataFolder = Path.GetFullPath(GlobalAppSettings.GetAppDataFolderPath());
             var saved = new System.Collections.Generic.List<string>();
             for (var i = 0; i < context.Request.Files.Count; i++)
@@ -47,7 +48,7 @@ namespace Syncfusion.TenantManagement.Models
                         .UploadFromFile(localPath, GlobalAppSettings.GetStorageMode() + "/" + relativePath);
                     File.Delete(localPath);
                 }
-                saved.Add(relativePath);
+                saved.Add(VirtualPathUtility.ToAbsolute("~/" + relativePath));
             }
             context.Response.ContentType = "application/json";
             context.Response.Write(JsonConvert.SerializeObject(new { Status = saved.Count > 0, Files = saved }));

@@ -10,6 +10,7 @@ namespace Syncfusion.Server.Base.Resources.Storage
 {
     /// <summary>
     /// Files kept in one Azure blob container. Paths may use "\" or "/" separators; both map to "/" blob names.
+    /// A path with a ".." segment is refused (a download of it fails).
     /// </summary>
     public class AzureBlobStorage
     {
@@ -64,6 +65,10 @@ namespace Syncfusion.Server.Base.Resources.Storage
         private static string BlobName(string path)
         {
             var segments = (path ?? string.Empty).Replace('\\', '/').Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+            if (segments.Contains(".."))
+            {
+                throw new ArgumentException("The blob path leaves its folder: " + path);
+            }
             return string.Join("/", segments.Where(segment => segment != "."));
         }
     }
