@@ -42,6 +42,8 @@ namespace Syncfusion.TenantManagement
             routes.Add("Content", new Route("content/{*path}", new RouteValueDictionary(new { controller = "FileDownload", action = "ContentRedirection" }), new HostRouteHandler()));
             routes.MapRoute("Downloads", "downloads/{userId}/{fileName}", new { controller = "SupportFileDownload", action = "SupportFileDownload" });
             routes.MapRoute("Home", "", new { controller = "Home", action = "Homepage" });
+            // Never matched (Home takes ""); makes Url.Action(string.Empty, string.Empty) the app root.
+            routes.MapRoute("Root", "", new { controller = string.Empty, action = string.Empty });
             routes.MapRoute("Default", "{controller}/{action}/{id}", new { action = "Index", id = UrlParameter.Optional });
         }
 
