@@ -9,6 +9,9 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Npgsql;
 
+// The tests share one started site, and some change its settings for a moment: run them one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Syncfusion.TenantManagement.Tests
 {
     /// <summary>
