@@ -81,11 +81,11 @@ namespace Syncfusion.Server.Base
                 return null;
             }
             var row = rows.Rows[0];
-            var userId = ToGuid(row[info.UserId]);
+            var userId = UserQuery.ToGuid(row[info.UserId]);
             return new TenantInfo
             {
-                TenantInfoId = ToGuid(row[info.Id]),
-                TenantId = ToGuid(row[info.TenantId]),
+                TenantInfoId = UserQuery.ToGuid(row[info.Id]),
+                TenantId = UserQuery.ToGuid(row[info.TenantId]),
                 UserId = userId,
                 DNS = row[info.DNS] as string,
                 TenantName = row[info.TenantName] as string,
@@ -98,7 +98,7 @@ namespace Syncfusion.Server.Base
                 DatabaseType = (DatabaseType)Convert.ToInt32(row[info.DatabaseType]),
                 BlobDetails = row[info.BlobDetails] as string,
                 SaaSPlanId = (SaaSPlan)Convert.ToInt32(row[info.SaaSPlanId]),
-                RecurringPaymentDate = ToDate(row[info.RecurringPaymentDate]),
+                RecurringPaymentDate = UserQuery.ToDate(row[info.RecurringPaymentDate]),
                 CreatedDate = Convert.ToDateTime(row[info.CreatedDate]),
                 ModifiedDate = Convert.ToDateTime(row[info.ModifiedDate]),
                 IsActive = Convert.ToBoolean(row[info.IsActive]),
@@ -106,7 +106,7 @@ namespace Syncfusion.Server.Base
                 User = new UserManagement().FindUserByUserId(userId),
                 Tenant = new OnPremiseTenant
                 {
-                    TenantId = ToGuid(row[info.TenantId]),
+                    TenantId = UserQuery.ToGuid(row[info.TenantId]),
                     UserId = userId,
                     Email = row["OwnerEmail"] as string,
                     FirstName = row["OwnerFirstName"] as string,
@@ -276,9 +276,9 @@ namespace Syncfusion.Server.Base
                 var connectionString = row[info.ConnectionString] as string;
                 return new TenantDetail
                 {
-                    Id = ToGuid(row[info.Id]),
-                    UserId = ToGuid(row[info.UserId]),
-                    TenantId = ToGuid(row[info.TenantId]),
+                    Id = UserQuery.ToGuid(row[info.Id]),
+                    UserId = UserQuery.ToGuid(row[info.UserId]),
+                    TenantId = UserQuery.ToGuid(row[info.TenantId]),
                     DNS = row[info.DNS] as string,
                     TenantName = row[info.TenantName] as string,
                     TenantIdentifier = row[info.TenantIdentifier] as string,
@@ -286,7 +286,7 @@ namespace Syncfusion.Server.Base
                     EmailAddress = row[tenant.Email] as string,
                     FirstName = row[tenant.FirstName] as string,
                     LastName = row[tenant.LastName] as string,
-                    RecurringPaymentDate = ToDate(row[info.RecurringPaymentDate]),
+                    RecurringPaymentDate = UserQuery.ToDate(row[info.RecurringPaymentDate]),
                     CreatedDate = createdDate,
                     CreatedDateString = createdDate.ToString(dateFormat, CultureInfo.InvariantCulture),
                     ModifiedDate = Convert.ToDateTime(row[info.ModifiedDate]),
@@ -298,16 +298,6 @@ namespace Syncfusion.Server.Base
                     SqlConnectionString = string.IsNullOrWhiteSpace(connectionString) ? null : _tokenCryptography.Decrypt(connectionString)
                 };
             }).ToList();
-        }
-
-        private static Guid ToGuid(object value)
-        {
-            return value is Guid ? (Guid)value : Guid.Parse(value.ToString());
-        }
-
-        private static DateTime ToDate(object value)
-        {
-            return value == null || value == DBNull.Value ? DateTime.MinValue : Convert.ToDateTime(value);
         }
 
         /// <summary>

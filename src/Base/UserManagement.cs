@@ -448,7 +448,7 @@ namespace Syncfusion.Server.Base
             return value is Guid ? (Guid)value : Guid.Parse(value.ToString());
         }
 
-        private static DateTime ToDate(object value)
+        internal static DateTime ToDate(object value)
         {
             return value == null || value is DBNull ? DateTime.MinValue : Convert.ToDateTime(value);
         }
