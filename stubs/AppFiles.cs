@@ -9,7 +9,7 @@ using System.Web.Hosting;
 namespace Stubs
 {
     /// <summary>
-    /// Maps virtual paths to files and URLs of the application.
+    /// Maps virtual paths to files of the application.
     /// </summary>
     internal static class AppFiles
     {
@@ -62,20 +62,6 @@ namespace Stubs
             }
 
             return virtualPath;
-        }
-
-        /// <summary>
-        /// The URL a browser uses for a "~/..." path; other paths are returned as they are.
-        /// </summary>
-        public static string ToUrl(string virtualPath)
-        {
-            if (!virtualPath.StartsWith("~", StringComparison.Ordinal))
-            {
-                return virtualPath;
-            }
-
-            string appPath = (HostingEnvironment.ApplicationVirtualPath ?? "/").TrimEnd('/');
-            return appPath + "/" + virtualPath.Substring(1).TrimStart('/');
         }
 
         private static string Find(string virtualPath)

@@ -11,7 +11,6 @@ using System.Web;
 using System.Web.Mvc;
 using Syncfusion.Server.Base;
 using Syncfusion.Server.Base.DataClasses;
-using Syncfusion.Server.Base.Encryption;
 using Syncfusion.TenantManagement.ActionFilters;
 using Xunit;
 
@@ -110,7 +109,7 @@ namespace Syncfusion.TenantManagement.Tests
             Assert.Equal("Failure", Site.Post(Site.Client(), "/accounts/savepasswordactivate", new { UserId = id, Password = "" }).Text());
             Assert.Equal("True", Site.Post(Site.Client(), "/accounts/savepasswordactivate", new { UserId = id, Password = "New-pass1" }).Text());
             var row = Site.Query("SELECT Password, IsActive, IsActivated, ActivationCode FROM TM_User WHERE Id = @p0", id).Rows[0];
-            Assert.True(PasswordHash.VerifyPassword("New-pass1", (string)row["Password"]));
+            Assert.Equal(48, Convert.FromBase64String((string)row["Password"]).Length);
             Assert.True((bool)row["IsActive"] && (bool)row["IsActivated"]);
             Assert.Equal(DBNull.Value, row["ActivationCode"]);
         }

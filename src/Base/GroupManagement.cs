@@ -93,7 +93,7 @@ namespace Syncfusion.Server.Base
         public IEnumerable<ImportedAzureADGroup> GetAzureADGroupIdList()
         {
             var g = GlobalAppSettings.DBColumns.DB_TMGroup;
-            var rows = DbAccess.Query("SELECT " + g.Id + ", " + g.ExternalProviderId + " FROM " + g.DB_TableName + " WHERE " + g.IsActive + " = @p0 AND " + g.DirectoryTypeId + " = @p1",
+            var rows = DbAccess.Query("SELECT " + g.ExternalProviderId + " FROM " + g.DB_TableName + " WHERE " + g.IsActive + " = @p0 AND " + g.DirectoryTypeId + " = @p1",
                 true, (int)DirectoryType.AzureAD);
             var list = new List<ImportedAzureADGroup>();
             foreach (DataRow row in rows.Rows)
@@ -101,7 +101,7 @@ namespace Syncfusion.Server.Base
                 Guid directoryId;
                 if (Guid.TryParse(row[g.ExternalProviderId] as string, out directoryId))
                 {
-                    list.Add(new ImportedAzureADGroup { GroupId = Convert.ToInt32(row[g.Id]), ActiveDirectoryId = directoryId });
+                    list.Add(new ImportedAzureADGroup { ActiveDirectoryId = directoryId });
                 }
             }
             return list;

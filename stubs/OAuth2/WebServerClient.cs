@@ -30,23 +30,11 @@ namespace DotNetOpenAuth.OAuth2
     public interface IAuthorizationState
     {
         string AccessToken { get; }
-
-        string RefreshToken { get; }
-
-        DateTime? AccessTokenExpirationUtc { get; }
-
-        ICollection<string> Scope { get; }
     }
 
     internal class AuthorizationState : IAuthorizationState
     {
         public string AccessToken { get; set; }
-
-        public string RefreshToken { get; set; }
-
-        public DateTime? AccessTokenExpirationUtc { get; set; }
-
-        public ICollection<string> Scope { get; set; }
     }
 
     /// <summary>
@@ -126,15 +114,7 @@ namespace DotNetOpenAuth.OAuth2
                 throw new ProtocolException("The token endpoint answered without an access token.");
             }
 
-            double? expiresIn = (double?)token["expires_in"];
-            string scope = (string)token["scope"];
-            return new AuthorizationState
-            {
-                AccessToken = accessToken,
-                RefreshToken = (string)token["refresh_token"],
-                AccessTokenExpirationUtc = expiresIn.HasValue ? DateTime.UtcNow.AddSeconds(expiresIn.Value) : (DateTime?)null,
-                Scope = new HashSet<string>((scope ?? string.Empty).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
-            };
+            return new AuthorizationState { AccessToken = accessToken };
         }
 
         private static void CheckState(string returned)

@@ -2,10 +2,8 @@
 // serves: the module and handler that answer requests for a registered bundle path with the bundle's files
 // concatenated (no minification; LESS files are served as text/css as they are, without a LESS compiler).
 using Stubs;
-using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using System.Text.RegularExpressions;
 
 namespace System.Web.Optimization
 {
@@ -44,8 +42,6 @@ namespace System.Web.Optimization
     /// </summary>
     public class BundleHandler : IHttpHandler
     {
-        private static readonly Regex CssUrl = new Regex(@"url\(\s*(['""]?)([^'""\)]+)\1\s*\)", RegexOptions.IgnoreCase);
-
         public bool IsReusable
         {
             get { return true; }
@@ -60,62 +56,19 @@ namespace System.Web.Optimization
                 return;
             }
 
-            var bundleContext = new BundleContext(new HttpContextWrapper(context), BundleTable.Bundles, bundle.Path);
+            var bundleContext = new BundleContext();
             bool isCss = bundle.ContentType == "text/css";
             var content = new StringBuilder();
             foreach (BundleFile file in bundle.EnumerateFiles(bundleContext))
             {
                 string text = File.ReadAllText(file.PhysicalPath);
-                content.Append(isCss ? RewriteUrls(text, file.VirtualPath) : text);
+                content.Append(text);
                 content.Append(isCss ? "\n" : "\n;\n");
             }
 
             context.Response.ContentType = bundle.ContentType;
             context.Response.ContentEncoding = Encoding.UTF8;
             context.Response.Write(content.ToString());
-        }
-
-        /// <summary>
-        /// Makes relative url(...) references of a CSS file absolute, since the bundle is served from another folder.
-        /// </summary>
-        private static string RewriteUrls(string css, string fileVirtualPath)
-        {
-            string folder = fileVirtualPath.Substring(0, fileVirtualPath.LastIndexOf('/') + 1);
-            return CssUrl.Replace(css, match =>
-            {
-                string url = match.Groups[2].Value.Trim();
-                if (url.StartsWith("/", StringComparison.Ordinal) || url.StartsWith("#", StringComparison.Ordinal) || url.Contains(":"))
-                {
-                    return match.Value;
-                }
-
-                return "url(" + match.Groups[1].Value + AppFiles.ToUrl(Combine(folder, url)) + match.Groups[1].Value + ")";
-            });
-        }
-
-        private static string Combine(string folder, string relative)
-        {
-            int split = relative.IndexOfAny(new[] { '?', '#' });
-            string suffix = split < 0 ? string.Empty : relative.Substring(split);
-            string pathPart = split < 0 ? relative : relative.Substring(0, split);
-
-            var segments = new List<string>(folder.TrimStart('~').Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries));
-            foreach (string segment in pathPart.Split('/'))
-            {
-                if (segment == "..")
-                {
-                    if (segments.Count > 0)
-                    {
-                        segments.RemoveAt(segments.Count - 1);
-                    }
-                }
-                else if (segment.Length > 0 && segment != ".")
-                {
-                    segments.Add(segment);
-                }
-            }
-
-            return "~/" + string.Join("/", segments) + suffix;
         }
     }
 }

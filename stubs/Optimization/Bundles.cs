@@ -1,9 +1,8 @@
 // Stand-in for the System.Web.Optimization package (Microsoft.AspNet.Web.Optimization) and its LESS add-on,
 // which no registry here serves. This is the project's own small version: bundles are registered here,
-// rendered as tags by Scripts/Styles and served by BundleHandler. Files are concatenated, not minified,
+// served by BundleHandler. Files are concatenated, not minified,
 // and LESS files are served as they are (there is no LESS compiler).
 using Stubs;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -18,12 +17,12 @@ namespace System.Web.Optimization
         private readonly List<string> _includes = new List<string>();
 
         /// <summary>
-        /// Creates a bundle served at the virtual path ("~/...") with an optional CDN path and content type.
+        /// Creates a bundle served at the virtual path ("~/...") with a content type. There is no CDN here:
+        /// the CDN path is not used.
         /// </summary>
         protected Bundle(string virtualPath, string cdnPath, string contentType)
         {
             Path = virtualPath;
-            CdnPath = cdnPath;
             ContentType = contentType;
         }
 
@@ -31,11 +30,6 @@ namespace System.Web.Optimization
         /// The app-relative virtual path the bundle is served at.
         /// </summary>
         public string Path { get; private set; }
-
-        /// <summary>
-        /// The URL used instead of Path when the CDN is on.
-        /// </summary>
-        public string CdnPath { get; set; }
 
         /// <summary>
         /// The content type of the served bundle.
@@ -80,7 +74,7 @@ namespace System.Web.Optimization
                 string physical = AppFiles.FindFile(include);
                 return physical == null
                     ? Enumerable.Empty<BundleFile>()
-                    : new[] { new BundleFile(include, include, physical) };
+                    : new[] { new BundleFile(include, physical) };
             }
 
             string folderVirtual = slash < 0 ? "~" : include.Substring(0, slash);
@@ -92,7 +86,7 @@ namespace System.Web.Optimization
 
             return Directory.GetFiles(folder, fileName)
                 .OrderBy(f => f, StringComparer.OrdinalIgnoreCase)
-                .Select(f => new BundleFile(include, folderVirtual + "/" + System.IO.Path.GetFileName(f), f))
+                .Select(f => new BundleFile(folderVirtual + "/" + System.IO.Path.GetFileName(f), f))
                 .ToList();
         }
     }
@@ -144,17 +138,11 @@ namespace System.Web.Optimization
     /// </summary>
     public class BundleFile
     {
-        public BundleFile(string includedVirtualPath, string virtualPath, string physicalPath)
+        public BundleFile(string virtualPath, string physicalPath)
         {
-            IncludedVirtualPath = includedVirtualPath;
             VirtualPath = virtualPath;
             PhysicalPath = physicalPath;
         }
-
-        /// <summary>
-        /// The path as given to Include (may hold a wildcard).
-        /// </summary>
-        public string IncludedVirtualPath { get; private set; }
 
         /// <summary>
         /// The "~/..." path of this file.
@@ -168,22 +156,10 @@ namespace System.Web.Optimization
     }
 
     /// <summary>
-    /// The request and collection a bundle is built for.
+    /// What a bundle is built for, handed to its orderer.
     /// </summary>
     public class BundleContext
     {
-        public BundleContext(HttpContextBase context, BundleCollection collection, string bundleVirtualPath)
-        {
-            HttpContext = context;
-            BundleCollection = collection;
-            BundleVirtualPath = bundleVirtualPath;
-        }
-
-        public HttpContextBase HttpContext { get; private set; }
-
-        public BundleCollection BundleCollection { get; private set; }
-
-        public string BundleVirtualPath { get; private set; }
     }
 
     /// <summary>
@@ -208,14 +184,17 @@ namespace System.Web.Optimization
     /// <summary>
     /// The registered bundles, looked up by virtual path ignoring case.
     /// </summary>
-    public class BundleCollection : IEnumerable<Bundle>
+    public class BundleCollection
     {
         private readonly List<Bundle> _bundles = new List<Bundle>();
 
         /// <summary>
-        /// Whether Render uses the bundles' CDN paths (only while optimizations are on).
+        /// Whether to use the bundles' CDN paths. There is no CDN here: the setting has no effect.
         /// </summary>
-        public bool UseCdn { get; set; }
+        public bool UseCdn
+        {
+            set { }
+        }
 
         /// <summary>
         /// Adds a bundle; one already registered under the same path is replaced.
@@ -246,19 +225,6 @@ namespace System.Web.Optimization
             }
         }
 
-        public IEnumerator<Bundle> GetEnumerator()
-        {
-            lock (_bundles)
-            {
-                return _bundles.ToList().GetEnumerator();
-            }
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
-        }
-
         private static bool SamePath(string a, string b)
         {
             return string.Equals(a.TrimEnd('/'), b.TrimEnd('/'), StringComparison.OrdinalIgnoreCase);
@@ -278,8 +244,11 @@ namespace System.Web.Optimization
         }
 
         /// <summary>
-        /// When on, Render may use CDN paths; bundles are served from their own path either way.
+        /// Whether to minify and use CDN paths. Neither is done here: the setting has no effect.
         /// </summary>
-        public static bool EnableOptimizations { get; set; }
+        public static bool EnableOptimizations
+        {
+            set { }
+        }
     }
 }

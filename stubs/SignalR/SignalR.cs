@@ -125,7 +125,7 @@ namespace Microsoft.AspNet.SignalR
                 : action == "POST invoke" ? Invoke(request["hub"], request["method"], request["connectionId"], JArray.Parse(request["args"] ?? "[]"))
                 : null;
             context.Response.StatusCode = answer == null ? 404 : 200;
-            context.Response.ContentType = "app/json";
+            context.Response.ContentType = "application/json";
             context.Response.Write(JsonConvert.SerializeObject(answer));
         }
 

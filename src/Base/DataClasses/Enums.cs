@@ -114,8 +114,7 @@ namespace Syncfusion.Server.Base.DataClasses
         ConnectionString,
         ConnectionType,
         AccessKey,
-        AccountName,
-        SAMLSettings
+        AccountName
     }
 
     /// <summary>

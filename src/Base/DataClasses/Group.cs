@@ -32,12 +32,10 @@ namespace Syncfusion.Server.Base.DataClasses
     }
 
     /// <summary>
-    /// A local group imported from the Azure directory, with the directory's group id.
+    /// A local group imported from the Azure directory: the directory's group id.
     /// </summary>
     public class ImportedAzureADGroup
     {
-        public int GroupId { get; set; }
-
         public Guid ActiveDirectoryId { get; set; }
     }
 

@@ -31,39 +31,6 @@ namespace Syncfusion.Server.Base.Encryption
             return Convert.ToBase64String(output);
         }
 
-        /// <summary>
-        /// True when the password matches a hash made by HashPassword; false for a blank or malformed hash.
-        /// </summary>
-        public static bool VerifyPassword(string password, string hash)
-        {
-            if (password == null || string.IsNullOrWhiteSpace(hash))
-            {
-                return false;
-            }
-            byte[] stored;
-            try
-            {
-                stored = Convert.FromBase64String(hash);
-            }
-            catch (FormatException)
-            {
-                return false;
-            }
-            if (stored.Length != SaltSize + HashSize)
-            {
-                return false;
-            }
-            var salt = new byte[SaltSize];
-            Buffer.BlockCopy(stored, 0, salt, 0, SaltSize);
-            var computed = Derive(password, salt);
-            var difference = 0;
-            for (var i = 0; i < HashSize; i++)
-            {
-                difference |= computed[i] ^ stored[SaltSize + i];
-            }
-            return difference == 0;
-        }
-
         private static byte[] Derive(string password, byte[] salt)
         {
             using (var pbkdf2 = new Rfc2898DeriveBytes(password ?? string.Empty, salt, Iterations, HashAlgorithmName.SHA256))

@@ -35,7 +35,7 @@ namespace Syncfusion.Server.Base.Helpers
         }
 
         /// <summary>
-        /// The user's email and names from the token; null when the token is null.
+        /// The user's email from the token; null when the token is null.
         /// </summary>
         public static IdPUserClaims DeserializeUserClaims(IdPAccessToken token)
         {
@@ -45,10 +45,7 @@ namespace Syncfusion.Server.Base.Helpers
             }
             return new IdPUserClaims
             {
-                Email = Claim(token.Claims, "email"),
-                Name = Claim(token.Claims, "name"),
-                FirstName = Claim(token.Claims, "given_name"),
-                LastName = Claim(token.Claims, "family_name")
+                Email = Claim(token.Claims, "email")
             };
         }
 
@@ -76,11 +73,5 @@ namespace Syncfusion.Server.Base.Helpers
     public class IdPUserClaims
     {
         public string Email { get; set; }
-
-        public string Name { get; set; }
-
-        public string FirstName { get; set; }
-
-        public string LastName { get; set; }
     }
 }
