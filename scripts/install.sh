@@ -1,9 +1,9 @@
 #!/bin/bash
 # Installs what the project needs on a Debian machine (run as root): Mono, the FastCGI server,
-# nginx, PostgreSQL and the Azure Storage emulator.
+# nginx, PostgreSQL, the aiosmtpd mail server and the Azure Storage emulator.
 set -e
 need=""
-for p in mono-complete mono-fastcgi-server4 nginx-light postgresql; do
+for p in mono-complete mono-fastcgi-server4 nginx-light postgresql python3-aiosmtpd; do
     dpkg -s "$p" >/dev/null 2>&1 || need="$need $p"
 done
 if [ -n "$need" ]; then

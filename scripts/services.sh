@@ -1,7 +1,7 @@
 #!/bin/bash
 # Starts the services the site and the tests use, on 127.0.0.1: PostgreSQL (user postgres,
-# password postgres), azurite (blob on 10000) and the stand-ins of stubs/ (identity provider on
-# 8091, directory on 8092).
+# password postgres), azurite (blob on 10000), the aiosmtpd mail server (SMTP on 8025, messages
+# kept in .run/mail/new) and the stand-ins of stubs/ (identity provider on 8091, directory on 8092).
 set -e
 root="$(cd "$(dirname "$0")/.." && pwd)"
 run="$root/.run"
@@ -13,6 +13,9 @@ su postgres -c "psql -q -c \"ALTER USER postgres PASSWORD 'postgres'\"" >/dev/nu
 if ! curl -s -o /dev/null http://127.0.0.1:10000/ 2>/dev/null; then
     mkdir -p "$run/azurite"
     setsid nohup "$root/.tools/node_modules/.bin/azurite-blob" --blobHost 127.0.0.1 --location "$run/azurite" --skipApiVersionCheck --loose >"$run/azurite.log" 2>&1 &
+fi
+if ! (exec 3<>/dev/tcp/127.0.0.1/8025) 2>/dev/null; then
+    setsid nohup /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:8025 -c aiosmtpd.handlers.Mailbox "$run/mail" >"$run/smtp.log" 2>&1 &
 fi
 if [ -f "$root/stubs/StandIns/bin/StandIns.exe" ] && ! curl -s -o /dev/null http://127.0.0.1:8091/ 2>/dev/null; then
     setsid nohup mono "$root/stubs/StandIns/bin/StandIns.exe" >"$run/standins.log" 2>&1 &

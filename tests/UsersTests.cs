@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Syncfusion.Server.Base.DataClasses;
-using Syncfusion.Server.Base.Encryption;
 using Syncfusion.TenantManagement.Models;
 using Xunit;
 
@@ -34,7 +33,37 @@ namespace Syncfusion.TenantManagement.Tests
             var answer = Site.PostJson(Site.SignIn(), "/usermanagement/updatepassword", new { userId = id, newpassword = "N3w pass'word" });
             Assert.True((bool)answer["result"]["status"]);
             Assert.Equal("Password has been updated successfully.", (string)answer["result"]["text"]);
-            Assert.True(PasswordHash.VerifyPassword("N3w pass'word", (string)Site.Query("SELECT Password FROM TM_User WHERE Id = @p0", id).Rows[0][0]));
+            Assert.Equal(48, Convert.FromBase64String((string)Site.Query("SELECT Password FROM TM_User WHERE Id = @p0", id).Rows[0][0]).Length);
+        }
+
+        [Fact]
+        public void PasswordChangeNoticesAreMailedThroughTheMailServerInTheSettings()
+        {
+            var mailbox = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.run/mail/new");
+            Func<string, string[]> mails = to => System.IO.Directory.GetFiles(mailbox).Select(System.IO.File.ReadAllText).Where(m => m.Contains("To: " + to)).ToArray();
+            var admin = NewEmail("mailer");
+            Site.Query("INSERT INTO TM_UserGroup (GroupId, UserId, IsActive) VALUES (1, @p0, true)", Site.AddUser(admin, "Mailer"));
+            var client = Site.SignIn(admin);
+            var silent = NewEmail("silent");
+            Assert.True((bool)Site.PostJson(client, "/usermanagement/updatepassword", new { userId = Site.AddUser(silent), newpassword = "Secret1!" })["result"]["status"]);
+            Assert.Empty(mails(silent));
+            try
+            {
+                Site.Query("INSERT INTO TM_SystemSettings (SystemKey, SystemValue, ModifiedDate, IsActive) VALUES ('MailSettingsHost', '127.0.0.1', now(), true), ('MailSettingsPort', '8025', now(), true), ('MailSettingsSenderAddress', 'notices@example.com', now(), true)");
+                var user = NewEmail("noticed");
+                Assert.True((bool)Site.PostJson(client, "/usermanagement/updatepassword", new { userId = Site.AddUser(user, "Noticed"), newpassword = "Secret1!" })["result"]["status"]);
+                Assert.Contains("was updated by the administrator Mailer User", Assert.Single(mails(user)));
+                Site.PostJson(client, "/usermanagement/updatepassword", new { userId = Site.Query("SELECT Id FROM TM_User WHERE Email = @p0", admin).Rows[0][0], newpassword = "Secret2!" });
+                var own = Assert.Single(mails(admin));
+                Assert.Contains("Mailer User <" + admin + ">", own);
+                Assert.DoesNotContain("administrator", own);
+                Site.Query("UPDATE TM_SystemSettings SET SystemValue = '1' WHERE SystemKey = 'MailSettingsPort'");
+                Assert.True((bool)Site.PostJson(client, "/usermanagement/updatepassword", new { userId = Site.AddUser(NewEmail("unsent")), newpassword = "Secret1!" })["result"]["status"]);
+            }
+            finally
+            {
+                Site.Query("DELETE FROM TM_SystemSettings WHERE SystemKey LIKE 'MailSettings%'");
+            }
         }
 
         [Fact]

@@ -1,5 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Net;
+using System.Net.Mail;
 using System.Reflection;
 using System.Text;
 using System.Web;
@@ -61,22 +65,20 @@ namespace Syncfusion.TenantManagement.Models
         }
 
         /// <summary>
-        /// Records the notice that users get when they changed their own password. No mail server is
-        /// set up here, so the notice goes to the log.
+        /// Mails users the notice that they changed their own password (see SendNotice).
         /// </summary>
         public void PasswordUpdateByUser(ControllerContext controllerContext, Guid userId, string email, string fullName)
         {
-            LogExtension.LogInfo(string.Empty, "Password update notice: " + Name(fullName, email) + " (" + userId + ") updated their own password.", MethodBase.GetCurrentMethod(), "Not mailed: no mail server is configured.");
+            SendNotice(email, Name(fullName, email) + " (" + userId + ") updated their own password.");
         }
 
         /// <summary>
-        /// Records the notice that users get when an administrator changed their password. No mail
-        /// server is set up here, so the notice goes to the log.
+        /// Mails users the notice that an administrator changed their password (see SendNotice).
         /// </summary>
         public void PasswordUpdateByAdmin(ControllerContext controllerContext, Guid userId, string email, string fullName, string adminName)
         {
-            LogExtension.LogInfo(string.Empty, "Password update notice: the password of " + Name(fullName, email) + " (" + userId + ") was updated by the administrator "
-                + (string.IsNullOrWhiteSpace(adminName) ? "(unknown)" : adminName.Trim()) + ".", MethodBase.GetCurrentMethod(), "Not mailed: no mail server is configured.");
+            SendNotice(email, "the password of " + Name(fullName, email) + " (" + userId + ") was updated by the administrator "
+                + (string.IsNullOrWhiteSpace(adminName) ? "(unknown)" : adminName.Trim()) + ".");
         }
 
         /// <summary>
@@ -94,6 +96,45 @@ namespace Syncfusion.TenantManagement.Models
             {
                 LogExtension.LogError(string.Empty, "Error while removing the user's site access.", ex, MethodBase.GetCurrentMethod(), "User " + userId);
                 return false;
+            }
+        }
+
+        /// <summary>
+        /// Sends the notice to the email by SMTP when the system settings hold a mail server:
+        /// MailSettingsHost, MailSettingsPort (25 when not set), MailSettingsSenderAddress, and where
+        /// set MailSettingsUserName / MailSettingsPassword and MailSettingsEnableSSL ("true"). Without a
+        /// mail server the notice goes to the log; a failed send is logged.
+        /// </summary>
+        private static void SendNotice(string email, string notice)
+        {
+            if (SystemSettingsModel.MailSettingsExist() != "success")
+            {
+                LogExtension.LogInfo(string.Empty, "Password update notice: " + notice, MethodBase.GetCurrentMethod(), "Not mailed: no mail server is configured.");
+                return;
+            }
+
+            try
+            {
+                var columns = GlobalAppSettings.DBColumns.DB_SystemSettings;
+                var settings = GlobalAppSettings.GetSystemSettings().DataTable.AsEnumerable()
+                    .ToDictionary(row => row.Field<string>(columns.SystemKey), row => row.Field<string>(columns.SystemValue), StringComparer.OrdinalIgnoreCase);
+                Func<string, string> setting = name => settings.ContainsKey("MailSettings" + name) ? settings["MailSettings" + name] : null;
+                int port;
+                using (var client = new SmtpClient(setting("Host"), int.TryParse(setting("Port"), out port) ? port : 25))
+                using (var message = new MailMessage(setting("SenderAddress"), email, "Your password has been changed", "Password update notice: " + notice))
+                {
+                    client.EnableSsl = string.Equals(setting("EnableSSL"), "true", StringComparison.OrdinalIgnoreCase);
+                    if (!string.IsNullOrEmpty(setting("UserName")))
+                    {
+                        client.Credentials = new NetworkCredential(setting("UserName"), setting("Password"));
+                    }
+
+                    client.Send(message);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogExtension.LogError(string.Empty, "Error while mailing the password update notice.", ex, MethodBase.GetCurrentMethod(), email);
             }
         }
 
