@@ -3,12 +3,15 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using System.Web.Mvc;
+using System.Web.Routing;
 using Newtonsoft.Json.Linq;
 using Syncfusion.Server.Base;
 using Syncfusion.Server.Base.DataClasses;
 using Syncfusion.Server.Base.Encryption;
 using Syncfusion.Server.Base.DataClasses.CryptoService.Keys;
 using Syncfusion.Server.Base.Resources.Storage;
+using Syncfusion.TenantManagement.Controllers;
 using Syncfusion.TenantManagement.Models;
 using Xunit;
 
@@ -73,6 +76,24 @@ namespace Syncfusion.TenantManagement.Tests
             Assert.False(exists(container + "x"));
         }
 
+        [Fact]
+        public void UnderAnAppFolderAContentPathKeepsItsFirstLetters()
+        {
+            var saved = GlobalAppSettings.SystemSettings;
+            GlobalAppSettings.SystemSettings = new SystemSettings { StorageType = 0 };
+            try
+            {
+                var context = new SignInTests.FakeContext(null, new SignInTests.FakeRequest { AppPath = "/docs", Address = "http://sites.example.org/docs/content/logo.png" });
+                var controller = new FileDownloadController { Url = new UrlHelper(new RequestContext(context, new RouteData())) };
+                controller.ControllerContext = new ControllerContext(context, new RouteData(), controller);
+                Assert.EndsWith("App_Data/content/logo.png", ((FilePathResult)controller.ContentRedirection()).FileName);
+            }
+            finally
+            {
+                GlobalAppSettings.SystemSettings = saved;
+            }
+        }
+
         private static void InsertAppImages()
         {
             GlobalAppSettings.AzureBlob = new AzureBlob { ConnectionString = Azurite, AzureBlobStorageContainerName = (string)AppDomain.CurrentDomain.GetData("container") };
@@ -93,7 +114,7 @@ namespace Syncfusion.TenantManagement.Tests
             AppDomain.Unload(domain);
             var support = AzureBlobStorage.SetupContainer(Azurite, "support");
             support.CreateIfNotExists();
-            var userId = Guid.NewGuid();
+            var userId = Site.AddUser("support-" + Guid.NewGuid().ToString("N") + "@example.com");
             support.GetBlockBlobReference(userId + "/readme.txt").UploadText("help");
             var encrypted = new TokenCryptography(TokenCryptoServiceKeys.KeyBytes, TokenCryptoServiceKeys.InitVectorBytes).DoEncryption(Azurite);
             Site.Query("DELETE FROM TM_SystemSettings WHERE SystemKey IN ('AzureBlobStorageContainerName', 'ConnectionString')");
@@ -108,7 +129,8 @@ namespace Syncfusion.TenantManagement.Tests
                 var image = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Content/Images/BoldId/Application/login_logo.svg"));
                 AssertServed(client, "/Content/Images/Application/login_logo.svg", "image/svg+xml", image);
                 Assert.Equal(HttpStatusCode.NotFound, Site.Get(client, "/Content/blob/missing.csv").StatusCode);
-                AssertServed(client, "/downloads/" + userId + "/readme.txt", "text/plain", "help");
+                Assert.Equal(HttpStatusCode.Forbidden, Site.Get(client, "/downloads/" + userId + "/readme.txt").StatusCode);
+                AssertServed(Site.SignIn((string)Site.Query("SELECT Email FROM TM_User WHERE Id = @p0", userId).Rows[0][0]), "/downloads/" + userId + "/readme.txt", "text/plain", "help");
             }
             finally
             {

@@ -36,6 +36,11 @@ namespace Syncfusion.TenantManagement.Tests
             Assert.Contains("<form method=\"post\" action=\"/accounts/login\">", Site.Get(client, "/login").Text());
             var answer = Site.SignInAnswer(client, Site.AdminEmail);
             Assert.Equal("/administration/administration", answer.Headers.Location.ToString());
+
+            var outside = Site.Client();
+            Site.Get(outside, "/accounts/login?returnUrl=http%3a%2f%2fexample.org%2f");
+            Assert.Equal("/", Site.SignInAnswer(outside, Site.AdminEmail).Headers.Location.ToString());
+            Assert.Equal("/", Site.Get(outside, "/accounts/login?returnUrl=http%3a%2f%2fexample.org%2f").Headers.Location.ToString());
         }
 
         [Fact]
@@ -106,8 +111,10 @@ namespace Syncfusion.TenantManagement.Tests
             var id = Activatable(email, "code-1", 2);
             var page = Site.Get(Site.Client(), "/accounts/accountactivation?activationCode=code-1&userId=" + id).Text();
             Assert.Contains("name=\"UserId\" value=\"" + id + "\"", page);
-            Assert.Equal("Failure", Site.Post(Site.Client(), "/accounts/savepasswordactivate", new { UserId = id, Password = "" }).Text());
-            Assert.Equal("True", Site.Post(Site.Client(), "/accounts/savepasswordactivate", new { UserId = id, Password = "New-pass1" }).Text());
+            Assert.Contains("name=\"ActivationCode\" value=\"code-1\"", page);
+            Assert.Equal("Failure", Site.Post(Site.Client(), "/accounts/savepasswordactivate", new { UserId = id, ActivationCode = "code-1", Password = "" }).Text());
+            Assert.Equal("False", Site.Post(Site.Client(), "/accounts/savepasswordactivate", new { UserId = id, Password = "New-pass1" }).Text());
+            Assert.Equal("True", Site.Post(Site.Client(), "/accounts/savepasswordactivate", new { UserId = id, ActivationCode = "code-1", Password = "New-pass1" }).Text());
             var row = Site.Query("SELECT Password, IsActive, IsActivated, ActivationCode FROM TM_User WHERE Id = @p0", id).Rows[0];
             Assert.Equal(48, Convert.FromBase64String((string)row["Password"]).Length);
             Assert.True((bool)row["IsActive"] && (bool)row["IsActivated"]);
@@ -119,7 +126,9 @@ namespace Syncfusion.TenantManagement.Tests
         {
             var id = Activatable(NewUser(false), "code-2", 2);
             Assert.Contains("is not valid", Activation("wrong-code", id.ToString()));
-            Assert.Contains("has expired", Activation("code-3", Activatable(NewUser(false), "code-3", -1).ToString()));
+            var expired = Activatable(NewUser(false), "code-3", -1);
+            Assert.Contains("has expired", Activation("code-3", expired.ToString()));
+            Assert.Equal("False", Site.Post(Site.Client(), "/accounts/savepasswordactivate", new { UserId = expired, ActivationCode = "code-3", Password = "x" }).Text());
             Assert.Contains("has expired", Activation("code-2", "not-a-guid"));
             Site.Query("UPDATE TM_User SET IsDeleted = true WHERE Id = @p0", id);
             Assert.Contains("is not valid", Activation("code-2", id.ToString()));
@@ -144,6 +153,7 @@ namespace Syncfusion.TenantManagement.Tests
             Assert.Null(Run(filter, owner, null, tenantInfoId));
             Assert.Equal("../Error/AccessDeniedWithoutLayout", ((ViewResult)Run(filter, NewUser(), byRequest)).ViewName);
             Assert.Equal("../Error/AccessDeniedWithoutLayout", ((ViewResult)Run(filter, owner, null, Guid.NewGuid())).ViewName);
+            Assert.Equal("../Error/AccessDeniedWithoutLayout", ((ViewResult)Run(filter, owner, byRequest, Guid.NewGuid())).ViewName);
             Assert.Equal("login", ((RedirectToRouteResult)Run(filter, null, byRequest)).RouteValues["action"]);
         }
 
@@ -222,22 +232,32 @@ namespace Syncfusion.TenantManagement.Tests
             return context.Result;
         }
 
-        private sealed class FakeRequest : HttpRequestBase
+        internal sealed class FakeRequest : HttpRequestBase
         {
             public readonly NameValueCollection Values = new NameValueCollection();
 
             public bool Local { get; set; }
 
+            public string Address { get; set; } = "http://sites.example.org/tenantsmanagement/sites?page=2";
+
+            public string AppPath { get; set; } = "/";
+
             public override string this[string key] => Values[key];
 
-            public override Uri Url => new Uri("http://sites.example.org/tenantsmanagement/sites?page=2");
+            public override Uri Url => new Uri(Address);
+
+            public override string ApplicationPath => AppPath;
+
+            public override string CurrentExecutionFilePathExtension => System.IO.Path.GetExtension(Url.AbsolutePath);
+
+            public override NameValueCollection ServerVariables => new NameValueCollection();
 
             public override bool IsLocal => Local;
 
             public override bool IsSecureConnection => false;
         }
 
-        private sealed class FakeContext : HttpContextBase
+        internal sealed class FakeContext : HttpContextBase
         {
             private readonly HttpRequestBase _request;
 
@@ -250,6 +270,15 @@ namespace Syncfusion.TenantManagement.Tests
             public override IPrincipal User { get; set; }
 
             public override HttpRequestBase Request => _request;
+
+            public override HttpResponseBase Response => new FakeResponse();
+
+            public override object GetService(Type serviceType) => null;
+        }
+
+        private sealed class FakeResponse : HttpResponseBase
+        {
+            public override string ApplyAppPathModifier(string virtualPath) => virtualPath;
         }
     }
 }

@@ -29,10 +29,11 @@ namespace Syncfusion.TenantManagement.ActionFilters
             if (filterContext.HttpContext.User.Identity.IsAuthenticated)
             {
                 var user = (filterContext.HttpContext.User as Syncfusion.Server.Base.ServerPrincipal).UserId;
-                // The tenant id is read first from the request under the key named by
-                // TenantInfoId, then from the action parameter of that name. A missing parameter
-                // or a value that is not a Guid makes this line throw instead of showing a denial.
-                Guid query = Guid.Parse(filterContext.HttpContext.Request[TenantInfoId] ?? filterContext.ActionParameters[TenantInfoId].ToString());
+                // The tenant id is the action parameter named by TenantInfoId, the value the action
+                // acts on; only when the action has no such value is it read from the request. A
+                // missing value or one that is not a Guid makes this line throw instead of showing
+                // a denial.
+                Guid query = Guid.Parse((filterContext.ActionParameters.ContainsKey(TenantInfoId) && filterContext.ActionParameters[TenantInfoId] != null ? filterContext.ActionParameters[TenantInfoId] : filterContext.HttpContext.Request[TenantInfoId]).ToString());
                 var tenantManagement = new TenantInformationManagement();
                 var tenantInfo = tenantManagement.GetTenantDetails(query);
 

@@ -120,7 +120,7 @@ namespace Syncfusion.TenantManagement.Controllers
             if (HttpContext.User.Identity.IsAuthenticated && Session["ReturnURL"] == null)
             {
                 GlobalAppSettings.SetTimeZone(Guid.Empty);
-                if (Request["returnUrl"] != null)
+                if (Request["returnUrl"] != null && Url.IsLocalUrl(Request["returnUrl"]))
                 {
                     return new RedirectResult(Request["returnUrl"]);
                 }
@@ -167,7 +167,7 @@ namespace Syncfusion.TenantManagement.Controllers
         {
             try
             {
-                returnUrl = ((Session["ReturnURL"] as string) ?? Url.Content("~/"));
+                returnUrl = Url.IsLocalUrl(Session["ReturnURL"] as string) ? (string)Session["ReturnURL"] : Url.Content("~/");
 
                 var webServerClientInitialized = this.InitializeWebServerClient();
 
@@ -266,6 +266,12 @@ namespace Syncfusion.TenantManagement.Controllers
                 if (Request["Password"].Length > 0)
                 {
                     Guid userId = Guid.Parse(Request["UserId"].ToString());
+                    User details = this._userManagement.FindUserByActivationCode(Request["ActivationCode"], userId);
+                    if (details == null || details.IsDeleted || Request["ActivationCode"] == "default" || DateTime.UtcNow.Date > details.ActivationExpirationDate.Date)
+                    {
+                        return false.ToString();
+                    }
+
                     string password = PasswordHash.HashPassword(Request["Password"]);
 
                     bool status = this._userManagement.ActivateUser(userId, password.ToString());

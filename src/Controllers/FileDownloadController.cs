@@ -15,10 +15,9 @@ namespace Syncfusion.TenantManagement.Controllers
         {
             var baseUrl = Url.Content("~/");
 
-            // TrimStart removes any leading characters found in the prefix set, not the prefix as
-            // a string, so a path whose first segment starts with those letters loses them too.
-            var path = GlobalAppSettings.SystemSettings.StorageType == 1 ? HttpContext.Request.Url.AbsolutePath.TrimStart(Url.Action(string.Empty, string.Empty).ToCharArray()).Replace("/", "\\") :
-                HttpContext.Request.Url.AbsolutePath.TrimStart(baseUrl.ToCharArray()).Replace("/", "\\");
+            // The application's path, which every request path starts with, is cut off.
+            var path = GlobalAppSettings.SystemSettings.StorageType == 1 ? HttpContext.Request.Url.AbsolutePath.Substring(Url.Action(string.Empty, string.Empty).Length).Replace("/", "\\") :
+                HttpContext.Request.Url.AbsolutePath.Substring(baseUrl.Length).Replace("/", "\\");
 
             // After the Replace above the path holds backslashes, so splitting on '/' only yields
             // more than one part if none were replaced.

@@ -20,6 +20,11 @@ namespace Syncfusion.TenantManagement.Controllers
         [AllowAnonymous]
         public FileResult SupportFileDownload(Guid userId, string fileName)
         {
+            if (!(User is ServerPrincipal) || ((ServerPrincipal)User).UserId != userId)
+            {
+                throw new HttpException(403, "[[[Access denied]]]");
+            }
+
             try
             {
                 var url = Url.Content("~/");
@@ -43,7 +48,7 @@ namespace Syncfusion.TenantManagement.Controllers
             catch (Exception ex)
             {
                 LogExtension.LogError(string.Empty, "Support file downloading failed", ex, MethodBase.GetCurrentMethod(), "");
-                return null;
+                throw new HttpException(404, "[[[File NotFound]]]");
             }
         }
 
