@@ -126,6 +126,7 @@ namespace Syncfusion.TenantManagement.Tests
             Func<string, bool> listed = action => Site.PostJson(admin, "/tenantsmanagement/" + action, new { tenantInfoId = id, searchKey = email })["items"].Any(u => (string)u["UserId"] == userId);
             Assert.True(listed("getusersfortenantaccess"));
             Assert.True(ChangeAccess(admin, "grantuseraccessfortenant", id, userId));
+            Assert.Equal(0, (int)Site.PostJson(admin, "/tenantsmanagement/getusersfortenantaccess", new { tenantInfoId = id, searchKey = email })["count"]);
             Assert.True(listed("gettenantusers"));
             Assert.False(listed("getusersfortenantaccess"));
             Assert.True(ChangeAccess(admin, "removeuseraccessfromtenant", id, userId));
@@ -152,6 +153,14 @@ namespace Syncfusion.TenantManagement.Tests
             Assert.Single(Items(manager, prefix + "2"));
             Assert.Single(Items(admin, prefix + "2"));
             Assert.Empty(Site.PostJson(manager, "/tenantsmanagement/gettenantusers", new { tenantInfoId = adminSite })["items"]);
+            Assert.NotNull(Site.PostJson(manager, "/tenantsmanagement/gettenantinfo", new { tenantId = own[0] })["Tenant"]);
+            Assert.Null(Site.PostJson(manager, "/tenantsmanagement/gettenantinfo", new { tenantId = adminSite })["Tenant"]);
+            Assert.False((bool)Site.PostJson(manager, "/tenantsmanagement/updatetenantinfo", new { tenantId = adminSite, tenantName = "Taken" })["status"]);
+            Assert.False((bool)Site.PostJson(manager, "/tenantsmanagement/regenerateclientsecret", new { id = adminSite })["Status"]);
+            Assert.False((bool)Site.PostJson(manager, "/tenantsmanagement/suspendtenant", new { tenantId = adminSite })["Success"]);
+            Assert.False((bool)Site.PostJson(manager, "/tenantsmanagement/grantuseraccessfortenant", new JObject { ["tenantInfoId"] = adminSite, ["selectedUsers[0]"] = Guid.NewGuid().ToString() })["status"]);
+            Assert.Contains("Permission denied", Site.Get(manager, "/tenantsmanagement/viewsite?tenantInfoId=" + adminSite).Text());
+            Assert.Equal(1, Site.Query("SELECT Id FROM TM_TenantInfo WHERE Id = @p0 AND TenantStatus = 5 AND TenantName IS DISTINCT FROM 'Taken'", Guid.Parse(adminSite)).Rows.Count);
             Assert.Contains("Permission denied", Site.Get(manager, "/serverconfiguration/tenantregistration").Text());
         }
 

@@ -40,7 +40,7 @@ namespace Syncfusion.TenantManagement.Controllers.Tenants
         {
             try
             {
-                bool success = this._tenantInformationManagementModel.ActivateTenant(tenantId, ((ServerPrincipal)this.HttpContext.User).UserId);
+                bool success = this.HasTenantAccess(tenantId) && this._tenantInformationManagementModel.ActivateTenant(tenantId, ((ServerPrincipal)this.HttpContext.User).UserId);
                 if (success)
                 {
                     return Json(new DataResponse { Success = true });
@@ -60,7 +60,7 @@ namespace Syncfusion.TenantManagement.Controllers.Tenants
         {
             try
             {
-                bool success = this._tenantInformationManagementModel.SuspendTenant(tenantId, ((ServerPrincipal)this.HttpContext.User).UserId, reason);
+                bool success = this.HasTenantAccess(tenantId) && this._tenantInformationManagementModel.SuspendTenant(tenantId, ((ServerPrincipal)this.HttpContext.User).UserId, reason);
                 if (success)
                 {
                     return Json(new DataResponse { Success = true });
@@ -80,7 +80,7 @@ namespace Syncfusion.TenantManagement.Controllers.Tenants
         {
             try
             {
-                bool success = this._tenantInformationManagementModel.DeleteTenant(tenantId, ((ServerPrincipal)this.HttpContext.User).UserId, reason);
+                bool success = this.HasTenantAccess(tenantId) && this._tenantInformationManagementModel.DeleteTenant(tenantId, ((ServerPrincipal)this.HttpContext.User).UserId, reason);
                 if (success)
                 {
                     return Json(new DataResponse { Success = true });
@@ -166,11 +166,12 @@ namespace Syncfusion.TenantManagement.Controllers.Tenants
 			try
 			{
 				var clientSecret = _tenantRegistrationManagement.GetClientSecret();
-				var isUpdated = _tenantInformationManagement.UpdateClientSecret(Guid.Parse(id), clientSecret);
-				return Json(clientSecret);
+				var isUpdated = this.HasTenantAccess(Guid.Parse(id)) && _tenantInformationManagement.UpdateClientSecret(Guid.Parse(id), clientSecret);
+				return isUpdated ? Json(clientSecret) : Json(new { Status = false });
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				LogExtension.LogError(string.Empty, "Error while regenerating the client secret", ex, MethodBase.GetCurrentMethod(), "");
 				return Json(new { Status = false });
 			}
 		}
@@ -232,7 +233,7 @@ namespace Syncfusion.TenantManagement.Controllers.Tenants
         public ActionResult ViewSite(Guid tenantInfoId)
         {
             TenantInfo tenantInfo = _tenantInformationManagementModel.GetTenantDetails(tenantInfoId);
-            return View(tenantInfo);
+            return this.HasTenantAccess(tenantInfoId) ? View(tenantInfo) : View("../Home/PermissionDenied");
         }
 
 		public JsonResult GetTenantUsers(Guid tenantInfoId, string searchKey, List<SortMethod> sorted, List<FilterMethod> filterCollection, int? skip = 0, int? take = 20)
@@ -255,7 +256,7 @@ namespace Syncfusion.TenantManagement.Controllers.Tenants
             AdminType adminType = (AdminType)Enum.Parse(typeof(AdminType), this.HttpContext.Session["AdminType"].ToString());
             if (((AdminType)adminType == AdminType.TenantOwner) || new IDPUserManagement().IsUserHasTenantAcess(tenantInfoId, null, ((ServerPrincipal)this.HttpContext.User).UserId))
             {
-                tenantUsers = new IDPUserManagement().GetTenantUsers(new List<string> { tenantInfoId.ToString() }, null, null, string.Empty, null, null, DirectoryType.Trusted).Result.ToList();
+                tenantUsers = new IDPUserManagement().GetTenantUsers(new List<string> { tenantInfoId.ToString() }, null, null, searchKey, null, filterCollection, DirectoryType.Trusted).Result.ToList();
 
                 if (adminType == AdminType.TenantOwner)
                 {
@@ -296,7 +297,7 @@ namespace Syncfusion.TenantManagement.Controllers.Tenants
         [HttpPost]
         public JsonResult GrantUserAccessforTenant(Guid tenantInfoId, List<Guid> selectedUsers)
         {
-            var status = _tenantInformationManagementModel.GrantUserAccessforTenant(tenantInfoId, ((ServerPrincipal)this.HttpContext.User).UserId, selectedUsers);
+            var status = this.HasTenantAccess(tenantInfoId) && _tenantInformationManagementModel.GrantUserAccessforTenant(tenantInfoId, ((ServerPrincipal)this.HttpContext.User).UserId, selectedUsers);
             return Json(new { status = status, count = selectedUsers.Count });
         }
 
@@ -361,6 +362,11 @@ namespace Syncfusion.TenantManagement.Controllers.Tenants
 
         public JsonResult GetTenantInfo(string tenantId)
         {
+            if (!this.HasTenantAccess(Guid.Parse(tenantId)))
+            {
+                return Json(new { Status = false });
+            }
+
             var tenantInfo = _tenantInformationManagementModel.GetTenantDetails(Guid.Parse(tenantId));
             var tenant = tenantInfo.Tenant;
             var connectionString = _tokenCryptography.Decrypt(tenantInfo.ConnectionString);
@@ -410,6 +416,11 @@ namespace Syncfusion.TenantManagement.Controllers.Tenants
         {
             try
             {
+                if (!this.HasTenantAccess(Guid.Parse(tenantId)))
+                {
+                    return Json(new { status = false });
+                }
+
                 if (!string.IsNullOrEmpty(tenantName))
                 {
                     //Update tenant name in directory service.
@@ -420,12 +431,22 @@ namespace Syncfusion.TenantManagement.Controllers.Tenants
 
                 return Json(new { status = status.Status });
             }
-            catch
+            catch (Exception ex)
             {
-                LogExtension.LogInfo(string.Empty, "Error while updating tenant information", MethodBase.GetCurrentMethod(), "");
+                LogExtension.LogError(string.Empty, "Error while updating tenant information", ex, MethodBase.GetCurrentMethod(), "");
                 return Json(new { status = false });
             }
         }
         #endregion
+
+        /// <summary>
+        /// Whether the signed-in user may manage the site: administrators manage every site,
+        /// tenant managers the sites they own or were given access to.
+        /// </summary>
+        private bool HasTenantAccess(Guid tenantInfoId)
+        {
+            AdminType adminType = (AdminType)Enum.Parse(typeof(AdminType), this.HttpContext.Session["AdminType"].ToString());
+            return adminType == AdminType.TenantOwner || new IDPUserManagement().IsUserHasTenantAcess(tenantInfoId, null, ((ServerPrincipal)this.HttpContext.User).UserId);
+        }
     }
 }
