@@ -1751,15 +1751,9 @@ namespace Syncfusion.TenantManagement
 
 
 
-            // This style bundle starts from scriptsDialog, which holds .js paths. Those entries go
-            // to the LESS/CSS bundle as listed.
             bundles.Add(
 
                 new LessBundle("~/styles/groups", cdnLink + "/css/groups.min.css") { Orderer = bundleOrderer }.Include(
-
-                    scriptsDialog
-
-                    .Union(
 
                          new List<string>()
 
@@ -1773,7 +1767,7 @@ namespace Syncfusion.TenantManagement
 
                             "~/Content/Styles/LESS/Components/PageWrapper.less"
 
-                        }).ToArray()));
+                        }.ToArray()));
 
 
 

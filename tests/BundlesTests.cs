@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Net;
 using Xunit;
 
@@ -12,6 +14,26 @@ namespace Syncfusion.TenantManagement.Tests
             Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
             Assert.Equal("text/css", answer.Content.Headers.ContentType.MediaType);
             Assert.Equal("body { font-family: Roboto, Arial, sans-serif; }\n\ntable { border-collapse: collapse; }\n\n", answer.Text());
+        }
+
+        [Fact]
+        public void TheGroupsStyleBundleTakesNoScriptFiles()
+        {
+            var folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../src/scripts/essentialjs");
+            var file = Path.Combine(folder, "ej.dialog.min.js");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(file, "var dialog;");
+            try
+            {
+                Assert.Contains("var dialog;", Site.Get(Site.Client(), "/scripts/groups").Text());
+                Assert.DoesNotContain("var dialog;", Site.Get(Site.Client(), "/styles/groups").Text());
+            }
+            finally
+            {
+                File.Delete(file);
+                Directory.Delete(folder);
+                Directory.Delete(Path.GetDirectoryName(folder));
+            }
         }
     }
 }

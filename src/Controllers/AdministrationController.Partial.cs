@@ -249,10 +249,10 @@ namespace Syncfusion.TenantManagement.Controllers
                 //remove the url()
                 var url = authSettings.LogoUrl.Substring(4, authSettings.LogoUrl.Length-5);
                 // The prefix "url(" and the closing ")" have been removed before this step. Only
-                // the part after the first comma is decoded. Text that does not match, or invalid
-                // base64, makes FromBase64String throw.
+                // the part after the first comma is decoded. Text that does not match (no data to
+                // decode), or invalid base64, makes FromBase64String throw.
                 var match = Regex.Match(url, @"data:image/(?<type>.+?),(?<data>.+)");
-                var base64Data = match.Groups["data"].Value;
+                var base64Data = match.Success ? match.Groups["data"].Value : null;
                 authSettings.LogoBytes = Convert.FromBase64String(base64Data);               
             }
             authSettings.ModifiedBy = (HttpContext.User as ServerPrincipal).UserId;

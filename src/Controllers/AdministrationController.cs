@@ -92,9 +92,8 @@ namespace Syncfusion.TenantManagement.Controllers
                     Selected = s.Id.Equals(systemSettings.TimeZone)
                 }).ToList();
 
-                // This throws when the stored time zone id is not a system zone, and the catch
-                // block then turns the whole page into the 500 error view.
-                ViewBag.SystemTimeZone = TimeZoneInfo.FindSystemTimeZoneById(systemSettings.TimeZone);
+                // A stored time zone id that is not a system zone shows the server's local zone.
+                ViewBag.SystemTimeZone = TimeZoneInfo.GetSystemTimeZones().FirstOrDefault(s => s.Id.Equals(systemSettings.TimeZone)) ?? TimeZoneInfo.Local;
 
                 var azure = _userDetails.GetAzureADDetails();
                 // Without stored Azure AD details, an empty detail object goes to the view so it

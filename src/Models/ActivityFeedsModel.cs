@@ -453,7 +453,7 @@ namespace Syncfusion.TenantManagement.Models
             catch (Exception ex)
             {
                 LogExtension.LogError(string.Empty, "An error occured while getting activity log types count", ex, System.Reflection.MethodBase.GetCurrentMethod());
-                return null;
+                throw;
             }
         }
     }
