@@ -46,9 +46,10 @@ namespace Syncfusion.TenantManagement.Tests
         public void AGroupIsEditedCheckedAndDeleted()
         {
             var id = AddGroup(tag);
-            Assert.True(model.EditGroup(new Group { GroupId = id, GroupName = tag + " renamed", GroupDescription = "New", GroupColor = "#000000" }));
+            Assert.True(model.EditGroup(new Group { GroupId = id, GroupName = tag + " renamed", GroupColor = "#000000" }));
+            Assert.True(model.EditGroup(new Group { GroupId = id, GroupName = tag + " renamed", GroupDescription = "It's new", GroupColor = "#000000" }));
             var group = model.GetGroupById(id);
-            Assert.Equal(tag + " renamed New #000000", group.GroupName + " " + group.GroupDescription + " " + group.GroupColor);
+            Assert.Equal(tag + " renamed It's new #000000", group.GroupName + " " + group.GroupDescription + " " + group.GroupColor);
             Assert.True(model.CheckGroupName(tag.ToUpper() + " RENAMED"));
             Assert.False(model.CheckGroupName(tag));
             Assert.True(model.DeleteGroup(id));

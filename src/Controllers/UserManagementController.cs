@@ -89,11 +89,11 @@ namespace Syncfusion.TenantManagement.Controllers
                 userpasword = Convert.ToBase64String(Cryptography.Encryption("\"" + userpasword + "\""));
                 string encryptedValue = _tokenCryptography.Encrypt(userpasword, clientip);
                 ApiResponse response = this.userManagementModel.ChangePassword(Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(encryptedValue)), Guid.Parse(userId));
-                if (((ServerPrincipal)this.HttpContext.User).UserId == Guid.Parse(this.Request["userId"]))
+                if (response.ApiStatus && ((ServerPrincipal)this.HttpContext.User).UserId == Guid.Parse(this.Request["userId"]))
                 {
                     this.userManagementModel.PasswordUpdateByUser(this.ControllerContext, Guid.Parse(this.Request["userId"]), getUserName.Email, getUserName.FirstName + " " + getUserName.LastName);
                 }
-                else
+                else if (response.ApiStatus)
                 {
                     this.userManagementModel.PasswordUpdateByAdmin(this.ControllerContext, Guid.Parse(this.Request["userId"]), getUserName.Email, getUserName.FirstName + " " + getUserName.LastName, Convert.ToString(this.HttpContext.Session["displayName"]));
                 }

@@ -465,7 +465,7 @@ namespace Syncfusion.TenantManagement.Models
                 {
                     // Names are compared case-insensitively against active groups only, so "Sales"
                     // and "sales" clash, but a group that is no longer active does not.
-                    var isGroupDuplicated = allGroups.Find(f => f.GroupName.ToLower() == group2.GroupName.ToLower()) != null;
+                    var isGroupDuplicated = allGroups.Find(f => f.GroupName.ToLower() == group2.GroupName?.ToLower()) != null;
                     if (string.IsNullOrWhiteSpace(group2.GroupName))
                     {
                         var displayMessage = string.Empty;
@@ -659,7 +659,7 @@ namespace Syncfusion.TenantManagement.Models
                                 // that keeps its own name is not a duplicate. For example,
                                 // renaming group 5 to "HR" clashes only if "HR" belongs to a group
                                 // other than 5.
-                                var isGroupDuplicated = allGroups.Find(s => s.GroupName.ToLower() == adGroupDetails.GroupName.ToLower()) != null && allGroups.Find(s => s.GroupName.ToLower() == adGroupDetails.GroupName.ToLower() && s.GroupId == group.GroupId) == null;
+                                var isGroupDuplicated = allGroups.Find(s => s.GroupName.ToLower() == adGroupDetails.GroupName?.ToLower()) != null && allGroups.Find(s => s.GroupName.ToLower() == adGroupDetails.GroupName?.ToLower() && s.GroupId == group.GroupId) == null;
                                 if (string.IsNullOrWhiteSpace(adGroupDetails.GroupName))
                                 {
                                     var importModel = new ActiveDirectoryGroupImport()
