@@ -41,6 +41,12 @@ namespace Syncfusion.TenantManagement.Tests
             var answer = Site.PostJson(Site.Client(), "/serverconfiguration/generatedatabase", new { data = details });
             Assert.False((bool)answer["Data"]["Success"]);
             Assert.Equal("Database name already exists.", (string)answer["Data"]["Error"]);
+
+            Site.Query("DROP ROLE IF EXISTS tm_no_create; CREATE ROLE tm_no_create LOGIN PASSWORD 'no-create'");
+            var refused = new { ServerType = 1, ServerName = "127.0.0.1", UserName = "tm_no_create", Password = "no-create", DatabaseName = Site.Database + "_refused", IsNewDatabase = true };
+            answer = Site.PostJson(Site.Client(), "/serverconfiguration/generatedatabase", new { data = refused });
+            Assert.False((bool)answer["Data"]["Success"]);
+            Assert.Contains("permission denied", (string)answer["Data"]["Error"]);
         }
 
         [Fact]

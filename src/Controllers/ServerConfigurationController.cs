@@ -286,14 +286,15 @@ namespace Syncfusion.TenantManagement.Controllers
                     return Json(new { Data = returnValue });
                 }
 
-                var status = objMYHelper.CreateDabase(connectionString, connectionDetails.DatabaseName).Status;
+                var created = objMYHelper.CreateDabase(connectionString, connectionDetails.DatabaseName);
+                var status = created.Status;
                 LogExtension.LogInfo(string.Empty, "Is database created?" + status.ToString(), System.Reflection.MethodBase.GetCurrentMethod(), "");
 
                 if (status)
                 {
                     connectionString = objMYHelper.GenerateConnectionStringFromDBCongifuration(connectionDetails, false, true).ReturnValue as string;
 
-                    string sqlQuery = intermediateSqlTablesFile.OpenText().ReadToEnd().TrimEnd();
+                    string sqlQuery = System.IO.File.ReadAllText(intermediateSqlTablesFile.FullName).TrimEnd();
                     var result = objMYHelper.CreateTableInDatabase(connectionString, sqlQuery);
                     if (!result.Status)
                     {
@@ -302,6 +303,10 @@ namespace Syncfusion.TenantManagement.Controllers
                     var system = new SystemStartupPageModel();
                     system.GenerateSystemSettings(connectionString, connectionDetails.ServerType);
                     LogExtension.LogInfo(string.Empty, "SQL database tables created successfully.", System.Reflection.MethodBase.GetCurrentMethod(), "");
+                }
+                else
+                {
+                    return Json(new { Data = new { Success = false, Error = created?.Exception?.Message } });
                 }
                 var connectionStrings = new { Success = true, value = _tokenCryptography.DoEncryption(connectionString) };
                 return Json(new { Data = connectionStrings });
@@ -326,14 +331,15 @@ namespace Syncfusion.TenantManagement.Controllers
                     return Json(new { Data = returnValue });
                 }
 
-                var status = objPGHelper.CreateDabase(connectionString, connectionDetails.DatabaseName).Status;
+                var created = objPGHelper.CreateDabase(connectionString, connectionDetails.DatabaseName);
+                var status = created.Status;
                 LogExtension.LogInfo(string.Empty, "Is database created?" + status.ToString(), System.Reflection.MethodBase.GetCurrentMethod(), "");
 
                 if (status)
                 {
                     connectionString = objPGHelper.GenerateConnectionStringFromDBCongifuration(connectionDetails, false, true).ReturnValue as string;
 
-                    string sqlQuery = intermediatePostgreSqlTablesFile.OpenText().ReadToEnd().TrimEnd();
+                    string sqlQuery = System.IO.File.ReadAllText(intermediatePostgreSqlTablesFile.FullName).TrimEnd();
                     var result = objPGHelper.CreateTableInDatabase(connectionString, sqlQuery);
                     if (!result.Status)
                     {
@@ -342,6 +348,10 @@ namespace Syncfusion.TenantManagement.Controllers
                     var system = new SystemStartupPageModel();
                     system.GenerateSystemSettings(connectionString, connectionDetails.ServerType);
                     LogExtension.LogInfo(string.Empty, "PostgreSQL database tables created successfully.", System.Reflection.MethodBase.GetCurrentMethod(), "");
+                }
+                else
+                {
+                    return Json(new { Data = new { Success = false, Error = created?.Exception?.Message } });
                 }
                 var connectionStrings = new { Success = true, value = _tokenCryptography.DoEncryption(connectionString) };
                 return Json(new { Data = connectionStrings });
@@ -366,7 +376,7 @@ namespace Syncfusion.TenantManagement.Controllers
                     string sqlConnString;
                     sqlConnString = objMYHelper.GenerateConnectionStringFromDBCongifuration(connectionDetails, false, true).ReturnValue as string;
                     FileInfo sqlTablesScript = new FileInfo(rootPath + WebConfigurationManager.AppSettings["SystemConfigurationPath"] + "OnPremise/" + GlobalAppSettings.GetDescription(DatabaseType.MSSQL) + "/" + ServerSetup.SqlTables);
-                    string sqlQuery = sqlTablesScript.OpenText().ReadToEnd().TrimEnd();
+                    string sqlQuery = System.IO.File.ReadAllText(sqlTablesScript.FullName).TrimEnd();
                     result = objMYHelper.CreateTableInDatabase(sqlConnString, sqlQuery);
                     if (!result.Status)
                     {
@@ -382,7 +392,7 @@ namespace Syncfusion.TenantManagement.Controllers
                     string pgConnString;
                     pgConnString = objPGHelper.GenerateConnectionStringFromDBCongifuration(connectionDetails, false, true).ReturnValue as string;
                     FileInfo pgtablesScript = new FileInfo(rootPath + WebConfigurationManager.AppSettings["SystemConfigurationPath"] + "OnPremise/" + GlobalAppSettings.GetDescription(DatabaseType.PostgreSQL) + "/" + ServerSetup.PostgreSqlTables);
-                    string pgQuery = pgtablesScript.OpenText().ReadToEnd().TrimEnd();
+                    string pgQuery = System.IO.File.ReadAllText(pgtablesScript.FullName).TrimEnd();
                     result = objPGHelper.CreateTableInDatabase(pgConnString, pgQuery);
                     if (!result.Status)
                     {
@@ -584,12 +594,15 @@ namespace Syncfusion.TenantManagement.Controllers
             ProgressHub.SendMessage("tenant-deployment", "Configuration completed. Starting " + GlobalAppSettings.BrandingDisplayName + " server...", 100);
             Session["IsStartup"] = false;
 
-            User adminDetails = JsonConvert.DeserializeObject<User>(globalAdminDetails);
+            User adminDetails = globalAdminDetails != null ? JsonConvert.DeserializeObject<User>(globalAdminDetails) : null;
             bool isTenant = new TenantInformationManagement().GetTenants().Any();
             if (!isTenant)
             {
-                FormsAuthentication.SetAuthCookie(adminDetails.Email.ToLower(), false);
-                TempData["userEmail"] = adminDetails.Email.ToLower();
+                if (adminDetails != null)
+                {
+                    FormsAuthentication.SetAuthCookie(adminDetails.Email.ToLower(), false);
+                    TempData["userEmail"] = adminDetails.Email.ToLower();
+                }
                 LogExtension.LogInfo(string.Empty, "system settings added;  register url = " + GlobalAppSettings.SystemSettings.BaseUrl + HttpRuntime.AppDomainAppVirtualPath.TrimEnd('/') + "/reporting/register", System.Reflection.MethodBase.GetCurrentMethod(), "");
 
                 return Json(new { client = new Uri(GlobalAppSettings.SystemSettings.BaseUrl + HttpRuntime.AppDomainAppVirtualPath.TrimEnd('/') + "/reporting/register") });
