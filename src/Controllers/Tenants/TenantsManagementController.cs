@@ -232,15 +232,19 @@ namespace Syncfusion.TenantManagement.Controllers.Tenants
 
         public ActionResult ViewSite(Guid tenantInfoId)
         {
+            if (!this.HasTenantAccess(tenantInfoId))
+            {
+                return View("../Home/PermissionDenied");
+            }
+
             TenantInfo tenantInfo = _tenantInformationManagementModel.GetTenantDetails(tenantInfoId);
-            return this.HasTenantAccess(tenantInfoId) ? View(tenantInfo) : View("../Home/PermissionDenied");
+            return View(tenantInfo);
         }
 
 		public JsonResult GetTenantUsers(Guid tenantInfoId, string searchKey, List<SortMethod> sorted, List<FilterMethod> filterCollection, int? skip = 0, int? take = 20)
         {
             EntityData<User> users = new EntityData<User>();
-            AdminType adminType = (AdminType)Enum.Parse(typeof(AdminType), this.HttpContext.Session["AdminType"].ToString());
-            if (((AdminType)adminType == AdminType.TenantOwner) || new IDPUserManagement().IsUserHasTenantAcess(tenantInfoId, null, ((ServerPrincipal)this.HttpContext.User).UserId))
+            if (this.HasTenantAccess(tenantInfoId))
             {
                 users = new IDPUserManagement().GetTenantUsers(new List<string> { tenantInfoId.ToString() }, skip.Value, take.Value, searchKey, sorted, filterCollection, DirectoryType.Trusted);
             }
@@ -279,8 +283,7 @@ namespace Syncfusion.TenantManagement.Controllers.Tenants
             try
             {
                 var status = false;
-                AdminType adminType = (AdminType)Enum.Parse(typeof(AdminType), this.HttpContext.Session["AdminType"].ToString());
-                if ((AdminType)adminType == AdminType.TenantOwner || new IDPUserManagement().IsUserHasTenantAcess(tenantInfoId, null, ((ServerPrincipal)this.HttpContext.User).UserId))
+                if (this.HasTenantAccess(tenantInfoId))
                 {
                     status = _tenantInformationManagementModel.RemoveUserAccessfromTenant(tenantInfoId, selectedUsers);
                 }
