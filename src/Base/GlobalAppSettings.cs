@@ -89,11 +89,11 @@ namespace Syncfusion.Server.Base
                 ConnectionString = tokenCryptography.Decrypt(settings.SqlConfiguration.ConnectionString);
                 switch (DBSupport)
                 {
-                    case DatabaseType.SqlServer:
+                    case DatabaseType.MSSQL:
                         DataProvider = new SqlRelationalDataAdapter(ConnectionString);
                         QueryBuilder = new SqlQueryBuilder();
                         break;
-                    case DatabaseType.PostgreSql:
+                    case DatabaseType.PostgreSQL:
                         DataProvider = new PostgreSqlRelationalDataAdapter(ConnectionString, string.Empty);
                         QueryBuilder = new PostgreSqlQueryBuilder();
                         break;

@@ -59,7 +59,7 @@ namespace Syncfusion.TenantManagement.Controllers
                 
                 this.ViewBag.UserCount = userList.Count();
                 this.ViewBag.AdUserCount = userList.Count(s => s.DirectoryTypeId == DirectoryType.ActiveDirectory);
-                this.ViewBag.AzureADUserCount = userList.Count(s => s.DirectoryTypeId == DirectoryType.AzureActiveDirectory);
+                this.ViewBag.AzureADUserCount = userList.Count(s => s.DirectoryTypeId == DirectoryType.AzureAD);
                 this.ViewBag.DatabaseUserCount = userList.Count(s => s.DirectoryTypeId == DirectoryType.Database);
                 this.ViewBag.OAuthUserCount = userList.Count(s => s.DirectoryTypeId == DirectoryType.OAuth2);
                 this.ViewBag.OpenIdUserCount = userList.Count(s => s.DirectoryTypeId == DirectoryType.OpenId);
@@ -191,7 +191,7 @@ namespace Syncfusion.TenantManagement.Controllers
                     Result = true,
                     UserCount = userList.Count(),
                     AdUserCount = userList.Count(s => s.DirectoryTypeId == DirectoryType.ActiveDirectory),
-                    AzureAdUserCount = userList.Count(s => s.DirectoryTypeId == DirectoryType.AzureActiveDirectory)
+                    AzureAdUserCount = userList.Count(s => s.DirectoryTypeId == DirectoryType.AzureAD)
                 });
             }
             catch (System.Exception exception)

@@ -45,7 +45,7 @@ namespace Syncfusion.TenantManagement.Models
         {
             SecurityFunctions = new SecurityFunctions(string.Empty);
             AuthenticationHelper = new AuthenticationHelper(string.Empty);
-            // Only MSSQL and PostgreSql set the provider and query builder. With any other setting
+            // Only MSSQL and PostgreSQL set the provider and query builder. With any other setting
             // they stay null, and the list queries fail into their empty results.
             switch (GlobalAppSettings.DBSupport)
             {
@@ -53,7 +53,7 @@ namespace Syncfusion.TenantManagement.Models
                     _dataProvider = new SqlRelationalDataAdapter(Connection.ConnectionString);
                     _queryBuilder = new SqlQueryBuilder();
                     break;
-                case DatabaseType.PostgreSql:
+                case DatabaseType.PostgreSQL:
                     _dataProvider = new PostgreSqlRelationalDataAdapter(Connection.ConnectionString, string.Empty);
                     _queryBuilder = new PostgreSqlQueryBuilder();
                     break;
@@ -251,7 +251,7 @@ namespace Syncfusion.TenantManagement.Models
                     {
                         TableName =GlobalAppSettings.DBColumns.DB_TMGroup.DB_TableName,
                         ColumnName=GlobalAppSettings.DBColumns.DB_TMGroup.IsActive,
-                        Condition=Condition.Equals,
+                        Condition=Condition.Equal,
                         Value=true
                     }
 
@@ -309,7 +309,7 @@ namespace Syncfusion.TenantManagement.Models
                     {
                         TableName =GlobalAppSettings.DBColumns.DB_TMGroup.DB_TableName,
                         ColumnName=GlobalAppSettings.DBColumns.DB_TMGroup.IsActive,
-                        Condition=Condition.Equals,
+                        Condition=Condition.Equal,
                         Value=true
                     }
 
@@ -361,14 +361,14 @@ namespace Syncfusion.TenantManagement.Models
                     {
                         TableName =GlobalAppSettings.DBColumns.DB_TMGroup.DB_TableName,
                         ColumnName=GlobalAppSettings.DBColumns.DB_TMGroup.IsActive,
-                        Condition=Condition.Equals,
+                        Condition=Condition.Equal,
                         Value=true
                     },
                    new ConditionColumn()
                     {
                         TableName =GlobalAppSettings.DBColumns.DB_TMGroup.DB_TableName,
                         ColumnName=GlobalAppSettings.DBColumns.DB_TMGroup.DirectoryTypeId,
-                        Condition=Condition.Equals,
+                        Condition=Condition.Equal,
                         LogicalOperator=LogicalOperator.And,
                         Value= (int)DirectoryType.AzureAD
                     }

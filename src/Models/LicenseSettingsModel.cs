@@ -39,8 +39,8 @@ namespace Syncfusion.TenantManagement.Models
                 // The same used-user count is applied to every product, so all plans report the
                 // same used users.
                 int usedUsers = _userManagement.GetAllUsers().Count;
-                int tenantsCount = tenantDetailslist.Where(w => w.TenantType == TenantType.Boards).Count();
-                int reportingsCount = tenantDetailslist.Where(w => w.TenantType == TenantType.Reporting).Count();
+                int tenantsCount = tenantDetailslist.Where(w => w.TenantType == TenantType.BoldBI).Count();
+                int reportingsCount = tenantDetailslist.Where(w => w.TenantType == TenantType.BoldReports).Count();
                 foreach (Product product in coreLicenseSettings.Products)
                 {
                     var activePlan = new Dictionary<string, object>();
@@ -53,7 +53,7 @@ namespace Syncfusion.TenantManagement.Models
                     activePlan.Add("Users", product.Plan.IsUserBasedLicense ? product.Plan.Users.ToString("#,##0", CultureInfo.InvariantCulture) : "Unlimited");
                     activePlan.Add("LicensedTo", string.IsNullOrWhiteSpace(product.Email) ? coreLicenseSettings.Email : product.Email);
 
-                    if (product.TenantType == TenantType.Reporting)
+                    if (product.TenantType == TenantType.BoldReports)
                     {
                         activePlan.Add("ReportTenants", product.Plan.IsMultiTenant ? "Unlimited" : "1");
                         activePlan.Add("UsedReportTenants", reportingsCount.ToString("#,##0", CultureInfo.InvariantCulture));
@@ -63,7 +63,7 @@ namespace Syncfusion.TenantManagement.Models
                     }
                     // Each product adds only the tenant keys for its own tenant type; other types
                     // get neither set.
-                    if (product.TenantType == TenantType.Boards)
+                    if (product.TenantType == TenantType.BoldBI)
                     {
                         activePlan.Add("DashboardTenants", product.Plan.IsMultiTenant ? "Unlimited" : "1");
                         activePlan.Add("UsedDashboardTenants", tenantsCount.ToString("#,##0", CultureInfo.InvariantCulture));

@@ -18,11 +18,11 @@ namespace Syncfusion.TenantManagement.Models
             // and QueryBuilder stay null and IsPaymentPending throws.
             switch (GlobalAppSettings.DBSupport)
             {
-                case DatabaseType.SqlServer:
+                case DatabaseType.MSSQL:
                     DataProvider = new SqlRelationalDataAdapter(Connection.ConnectionString);
                     QueryBuilder = new SqlQueryBuilder();
                     break;
-                case DatabaseType.PostgreSql:
+                case DatabaseType.PostgreSQL:
                     DataProvider = new PostgreSqlRelationalDataAdapter(Connection.ConnectionString, string.Empty);
                     QueryBuilder = new PostgreSqlQueryBuilder();
                     break;

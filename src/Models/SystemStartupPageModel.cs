@@ -29,7 +29,7 @@ namespace Syncfusion.TenantManagement.Models
             // InsertSystemSettings then fails inside its catch and only logs.
             switch (GlobalAppSettings.DBSupport)
             {
-                case DatabaseType.SqlServer:
+                case DatabaseType.MSSQL:
                     _dataProvider = new SqlRelationalDataAdapter(Connection.ConnectionString);
                     _queryBuilder = new SqlQueryBuilder();
                     break;
@@ -37,7 +37,7 @@ namespace Syncfusion.TenantManagement.Models
                     _dataProvider = new SqlCeRelationalDataAdapter(Connection.ConnectionString);
                     _queryBuilder = new SqlCeQueryBuilder();
                     break;
-                case DatabaseType.PostgreSql:
+                case DatabaseType.PostgreSQL:
                     _dataProvider = new PostgreSqlRelationalDataAdapter(Connection.ConnectionString, string.Empty);
                     _queryBuilder = new PostgreSqlQueryBuilder();
                     break;
@@ -142,7 +142,7 @@ namespace Syncfusion.TenantManagement.Models
                 // The folder is created unless the storage is cloud storage on an Azure
                 // application; in that case the serializer gets the path without a directory
                 // check.
-                if (!(storageType == (int)StorageType.CloudStorage && isAzureApplication))
+                if (!(storageType == (int)StorageType.AzureBlob && isAzureApplication))
                 {
                     if (!Directory.Exists(Path.GetFullPath(basePath)))
                     {
@@ -243,7 +243,7 @@ namespace Syncfusion.TenantManagement.Models
                 string query = QueryBuilderHelper.GenerateSystemSettings(type);
                 switch (type)
                 {
-                    case DatabaseType.SqlServer:
+                    case DatabaseType.MSSQL:
                         // This replaces the shared provider in GlobalAppSettings. For SQL Server
                         // and SQL CE it uses the configured connection string, but for PostgreSQL
                         // it uses the argument.
@@ -252,7 +252,7 @@ namespace Syncfusion.TenantManagement.Models
                     case DatabaseType.SqlCE:
                         Server.Base.GlobalAppSettings.DataProvider = new Server.Base.Data.SqlCeRelationalDataAdapter(Connection.ConnectionString);
                         break;
-                    case DatabaseType.PostgreSql:
+                    case DatabaseType.PostgreSQL:
                         Server.Base.GlobalAppSettings.DataProvider = new Server.Base.Data.PostgreSqlRelationalDataAdapter(connectionstring, string.Empty);
                         break;
                 }

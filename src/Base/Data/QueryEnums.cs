@@ -6,7 +6,6 @@ namespace Syncfusion.Server.Base.Data
     public enum Condition
     {
         Equal = 0,
-        Equals = Equal,
         NotEqual = 1,
         In = 2,
         GreaterThanOrEqual = 3,

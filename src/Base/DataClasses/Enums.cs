@@ -3,18 +3,12 @@ using System.ComponentModel;
 namespace Syncfusion.Server.Base.DataClasses
 {
     /// <summary>
-    /// Database server kinds. The alias pairs share a value; each pair's second field is the
-    /// name ToString() returns on this runtime, so keep the declaration order. The description is
-    /// the folder name under Configuration/OnPremise.
+    /// Database server kinds. The description is the folder name under Configuration/OnPremise.
     /// </summary>
     public enum DatabaseType
     {
         [Description("MSSQL")]
-        SqlServer = 0,
-        [Description("MSSQL")]
         MSSQL = 0,
-        [Description("PostgreSQL")]
-        PostgreSql = 1,
         [Description("PostgreSQL")]
         PostgreSQL = 1,
         SqlCE = 2,
@@ -29,7 +23,6 @@ namespace Syncfusion.Server.Base.DataClasses
     {
         Database = 1,
         ActiveDirectory = 2,
-        AzureActiveDirectory = 3,
         AzureAD = 3,
         OAuth2 = 4,
         OpenId = 5,
@@ -48,25 +41,20 @@ namespace Syncfusion.Server.Base.DataClasses
     }
 
     /// <summary>
-    /// Where files are kept. AzureBlob and CloudStorage are the same storage.
+    /// Where files are kept.
     /// </summary>
     public enum StorageType
     {
         Local = 0,
-        AzureBlob = 1,
-        CloudStorage = 1
+        AzureBlob = 1
     }
 
     /// <summary>
-    /// Kind of a tenant or licensed product. Boards/BoldBI and Reporting/BoldReports are two
-    /// spellings of the same product (ToString() gives the second one on this runtime); the
-    /// other values have no alias, as their names are used as text.
+    /// Kind of a tenant or licensed product; the names are used as text.
     /// </summary>
     public enum TenantType
     {
-        Boards = 1,
         BoldBI = 1,
-        Reporting = 2,
         BoldReports = 2,
         Standalone = 3,
         BoldBI_OnPremise_Integration = 4,
