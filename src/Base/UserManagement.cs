@@ -82,28 +82,12 @@ namespace Syncfusion.Server.Base
         }
 
         /// <summary>
-        /// Same as FindUserByEmail.
-        /// </summary>
-        public User GetUserDetail_ByEmail(string email)
-        {
-            return FindUserByEmail(email);
-        }
-
-        /// <summary>
         /// The user with this id (deleted ones too); null if none.
         /// </summary>
         public User FindUserByUserId(Guid userId)
         {
             var u = GlobalAppSettings.DBColumns.DB_User;
             return UserQuery.Read(UserQuery.Select() + " WHERE " + u.Id + " = @p0", userId).FirstOrDefault();
-        }
-
-        /// <summary>
-        /// Same as FindUserByUserId.
-        /// </summary>
-        public User GetUserByUserId(Guid userId)
-        {
-            return FindUserByUserId(userId);
         }
 
         /// <summary>
@@ -335,25 +319,6 @@ namespace Syncfusion.Server.Base
             var u = GlobalAppSettings.DBColumns.DB_User;
             DbAccess.Execute("UPDATE " + u.DB_TableName + " SET " + u.IsDeleted + " = @p0, " + u.IsActive + " = @p1, " + u.ModifiedDate + " = @p2 WHERE " + u.Id + " = @p3",
                 true, false, DateTime.UtcNow, userId);
-        }
-    }
-
-    /// <summary>
-    /// The ref form of UserManagement.AddUser, for callers that pass ref variables.
-    /// </summary>
-    public static class UserManagementExtensions
-    {
-        /// <summary>
-        /// Same as UserManagement.AddUser(User, out DateTime, out string).
-        /// </summary>
-        public static Result AddUser(this UserManagement userManagement, User user, ref DateTime activationExpiryDate, ref string errorMessage)
-        {
-            DateTime expiry;
-            string error;
-            var result = userManagement.AddUser(user, out expiry, out error);
-            activationExpiryDate = expiry;
-            errorMessage = error;
-            return result;
         }
     }
 

@@ -640,7 +640,7 @@ namespace Syncfusion.TenantManagement.Controllers
                     tenantName = "Bold Reports On-Premise";
                     tenantType = TenantType.BoldReports_OnPremise_Integration;
 
-                    userInfo = new UserManagement().GetUserDetail_ByEmail(userEmail);
+                    userInfo = new UserManagement().FindUserByEmail(userEmail);
 
                     Tenantinfo = new TenantPersonalInformation
                     {

@@ -80,7 +80,7 @@ namespace Syncfusion.TenantManagement.Controllers
         /// <returns>Return the response as true/false.</returns>
         public JsonResult UpdatePassword()
         {
-            User getUserName = this.userDetails.GetUserByUserId(Guid.Parse(this.Request["userId"]));
+            User getUserName = this.userDetails.FindUserByUserId(Guid.Parse(this.Request["userId"]));
             try
             {
                 string userId = this.Request["userId"];

@@ -577,7 +577,7 @@ namespace Syncfusion.TenantManagement.Models
                                 user.ExternalProviderId = item.UserId.ToString();
                                 var exceptionResult = string.Empty;
                                 DateTime passwordResetExpiryTime = new DateTime();
-                                var userDetails = _userManagement.AddUser(user, ref passwordResetExpiryTime, ref exceptionResult);
+                                var userDetails = _userManagement.AddUser(user, out passwordResetExpiryTime, out exceptionResult);
                                 // The id is recorded so that when a later group in the same batch
                                 // lists this person, the existing account is added to that group
                                 // and no second account is created.
