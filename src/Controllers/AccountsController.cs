@@ -99,7 +99,7 @@ namespace Syncfusion.TenantManagement.Controllers
             }
             catch (HttpException httpException)
             {
-                throw new HttpException((int)httpException.GetHttpCode(), httpException.Message); // Code that handles HttpException
+                throw new HttpException(httpException.GetHttpCode(), httpException.Message); // Code that handles HttpException
             }
             catch (Exception exception)
             {
@@ -265,7 +265,7 @@ namespace Syncfusion.TenantManagement.Controllers
             {
                 if (Request["Password"].Length > 0)
                 {
-                    Guid userId = Guid.Parse(Request["UserId"].ToString());
+                    Guid userId = Guid.Parse(Request["UserId"]);
                     User details = this._userManagement.FindUserByActivationCode(Request["ActivationCode"], userId);
                     if (details == null || details.IsDeleted || Request["ActivationCode"] == "default" || DateTime.UtcNow.Date > details.ActivationExpirationDate.Date)
                     {
@@ -274,7 +274,7 @@ namespace Syncfusion.TenantManagement.Controllers
 
                     string password = PasswordHash.HashPassword(Request["Password"]);
 
-                    bool status = this._userManagement.ActivateUser(userId, password.ToString());
+                    bool status = this._userManagement.ActivateUser(userId, password);
                     return status.ToString();
                 }
                 else

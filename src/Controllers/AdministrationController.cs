@@ -130,7 +130,7 @@ namespace Syncfusion.TenantManagement.Controllers
 
                     // The selected entry is the one whose key matches the chosen system language,
                     // ignoring case, so exactly the resolved language is pre-selected.
-                    selectListItem.Selected = string.Equals((string)s.Key, (string)ViewBag.systemLanguage, StringComparison.CurrentCultureIgnoreCase);
+                    selectListItem.Selected = string.Equals(s.Key, (string)ViewBag.systemLanguage, StringComparison.CurrentCultureIgnoreCase);
                     return selectListItem;
                 }).OrderBy(l => l.Text).ToList();
 

@@ -53,7 +53,7 @@ namespace Syncfusion.TenantManagement.Controllers
                 Status operationStatus = azureBlobObj.DownloadToByteArray(GlobalAppSettings.GetStorageMode() + "\\" + path);
                 if (operationStatus.Success)
 
-                    return File((byte[])operationStatus.Value, mimeType);
+                    return File(operationStatus.Value, mimeType);
                 else
                     throw new HttpException(404, "[[[File NotFound]]]");
             }

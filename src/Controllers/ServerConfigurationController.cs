@@ -675,8 +675,8 @@ namespace Syncfusion.TenantManagement.Controllers
                         LastName = userInfo.LastName.ToLower(),
                         TenantStatus = TenantStatus.SiteCreationInProgress,
                         DNS = new System.Uri(dnsurl).ToString(),
-                        TenantIdentifier = tenantdetails.TenantIdentifier.ToString().ToLower(),
-                        TenantName = tenantdetails.TenantName.ToString().ToLower(),
+                        TenantIdentifier = tenantdetails.TenantIdentifier.ToLower(),
+                        TenantName = tenantdetails.TenantName.ToLower(),
                         TenantType = tenantdetails.TenantType
                     };
 
@@ -723,8 +723,8 @@ namespace Syncfusion.TenantManagement.Controllers
                         StorageAccount = storage_type,
                         AzureBlob = azureData,
                         Email = userInfo.Email,
-                        TenantIdentifier = Tenantinfo.TenantIdentifier.ToString(),
-                        TenantName = Tenantinfo.TenantName.ToString(),
+                        TenantIdentifier = Tenantinfo.TenantIdentifier,
+                        TenantName = Tenantinfo.TenantName,
                         IsFirstTenant = true,
                         IsNewDatabase =isNewDatabase,
                         IsNewImDatabase = isNewImDatabase
@@ -738,9 +738,9 @@ namespace Syncfusion.TenantManagement.Controllers
                         ClientSecret = clientSecret,
                         StorageAccount = storage_type,
                         AzureBlob = azureData,
-                        Email = userEmail.ToString(),
-                        TenantIdentifier = tenantdetails.TenantIdentifier.ToString(),
-                        TenantName = tenantdetails.TenantName.ToString(),
+                        Email = userEmail,
+                        TenantIdentifier = tenantdetails.TenantIdentifier,
+                        TenantName = tenantdetails.TenantName,
                         IsNewDatabase = isNewDatabase,
                         IsNewImDatabase = isNewImDatabase
                     };

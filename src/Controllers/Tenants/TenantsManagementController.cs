@@ -102,11 +102,11 @@ namespace Syncfusion.TenantManagement.Controllers.Tenants
                 AdminType adminType = (AdminType)Enum.Parse(typeof(AdminType), this.HttpContext.Session["AdminType"].ToString());
                 List<TenantDetail> tenantDetails = new List<TenantDetail>();
                 EntityData<TenantDetail> result = new EntityData<TenantDetail>();
-                if ((AdminType)adminType == AdminType.TenantOwner)
+                if (adminType == AdminType.TenantOwner)
                 {
                     result = this._tenantInformationManagementModel.GetTenants(Guid.Empty, sorted, filterCollection, searchKey, skip, take);
                 }
-                else if ((AdminType)adminType == AdminType.TenantManager)
+                else if (adminType == AdminType.TenantManager)
                 {
                     result = this._tenantInformationManagementModel.GetTenants(((ServerPrincipal)this.HttpContext.User).UserId, sorted, filterCollection, searchKey, skip, take);
                 }
@@ -217,10 +217,10 @@ namespace Syncfusion.TenantManagement.Controllers.Tenants
 
 			ViewBag.IsAzureApplication = GlobalAppSettings.IsAzureApplication();
 
-			if (isMultiTenant || (Request["actionType"] != null && Request["actionType"].ToString().ToLower() == "edit"))
+			if (isMultiTenant || (Request["actionType"] != null && Request["actionType"].ToLower() == "edit"))
 			{
 				viewPath = "AddTenants";
-				ViewBag.IsCreateActionType = Request["actionType"] != null && Request["actionType"].ToString().ToLower() == "create";
+				ViewBag.IsCreateActionType = Request["actionType"] != null && Request["actionType"].ToLower() == "create";
 			}
 			else
 			{
@@ -258,7 +258,7 @@ namespace Syncfusion.TenantManagement.Controllers.Tenants
             List<User> notIncludeUsers = new List<User>();
             EntityData<User> users = new EntityData<User>();
             AdminType adminType = (AdminType)Enum.Parse(typeof(AdminType), this.HttpContext.Session["AdminType"].ToString());
-            if (((AdminType)adminType == AdminType.TenantOwner) || new IDPUserManagement().IsUserHasTenantAcess(tenantInfoId, null, ((ServerPrincipal)this.HttpContext.User).UserId))
+            if ((adminType == AdminType.TenantOwner) || new IDPUserManagement().IsUserHasTenantAcess(tenantInfoId, null, ((ServerPrincipal)this.HttpContext.User).UserId))
             {
                 tenantUsers = new IDPUserManagement().GetTenantUsers(new List<string> { tenantInfoId.ToString() }, null, null, searchKey, null, filterCollection, DirectoryType.Trusted).Result.ToList();
 
@@ -316,7 +316,7 @@ namespace Syncfusion.TenantManagement.Controllers.Tenants
                 FilterKey = "1",
             };
 
-            if ((AdminType)adminType == AdminType.TenantOwner)
+            if (adminType == AdminType.TenantOwner)
             {
                 if (filterCollection != null && !includeInactiveUsers)
                 {
