@@ -40,9 +40,6 @@ namespace Syncfusion.TenantManagement.Controllers
         {
             var configInfo = JsonConvert.DeserializeObject<DatabaseConfiguration>(data);
             configInfo.Prefix = string.IsNullOrWhiteSpace(configInfo.Prefix) ? DbTablePrefixes.TenantManagement : configInfo.Prefix;
-            string connectionString = string.Empty;
-
-            List<string> tableList = new List<string>();
             List<string> availableConfiguredTableList = new List<string>();
             var dbSchemaDataFile = AppDomain.CurrentDomain.BaseDirectory + WebConfigurationManager.AppSettings["SystemConfigurationPath"] + ServerSetup.DBSchema;
 
@@ -89,7 +86,7 @@ namespace Syncfusion.TenantManagement.Controllers
 
             if (result.Status)
             {
-                tableList = result.ReturnValue as List<string>;
+                var tableList = result.ReturnValue as List<string>;
                 var list = tableList.Intersect(availableConfiguredTableList).ToList();
                 var tablesInfo = new { fail = list.Any(), values = list };
                 return Json(new { client = tablesInfo });
@@ -103,12 +100,8 @@ namespace Syncfusion.TenantManagement.Controllers
         {
             var configInfo = JsonConvert.DeserializeObject<DatabaseConfiguration>(data);
             configInfo.Prefix = string.IsNullOrWhiteSpace(configInfo.TenantType) ? DbTablePrefixes.DashboardServer : (configInfo.TenantType == TenantType.BoldBI_OnPremise_Integration.ToString()) ? "BOLDBI_" : "BOLDRS_";
-            string connectionString = string.Empty;
-
-            List<string> tableList = new List<string>();
             List<string> availableConfiguredTableList = new List<string>();
-            var dbSchemaDataFile = string.Empty;
-            dbSchemaDataFile = configInfo.Prefix == "BOLDBI_" ? (AppDomain.CurrentDomain.BaseDirectory + WebConfigurationManager.AppSettings["BiConfigurationPath"] + "/" + ServerSetup.DBSchema) : AppDomain.CurrentDomain.BaseDirectory + WebConfigurationManager.AppSettings["BoldRSConfigurationPath"] + "/" + ServerSetup.DBSchema;
+            var dbSchemaDataFile = configInfo.Prefix == "BOLDBI_" ? (AppDomain.CurrentDomain.BaseDirectory + WebConfigurationManager.AppSettings["BiConfigurationPath"] + "/" + ServerSetup.DBSchema) : AppDomain.CurrentDomain.BaseDirectory + WebConfigurationManager.AppSettings["BoldRSConfigurationPath"] + "/" + ServerSetup.DBSchema;
             if (GlobalAppSettings.IsAzureApplication())
             {
               dbSchemaDataFile = Path.GetFullPath(GlobalAppSettings.GetSiteFolderPath() +  WebConfigurationManager.AppSettings["BoldRSConfigurationPath"] + "/") + ServerSetup.DBSchema;
@@ -152,7 +145,7 @@ namespace Syncfusion.TenantManagement.Controllers
 
             if (result.Status)
             {
-                tableList = result.ReturnValue as List<string>;
+                var tableList = result.ReturnValue as List<string>;
                 var list = tableList.Intersect(availableConfiguredTableList).ToList();
                 var tablesInfo = new { fail = list.Any(), values = list };
                 return Json(new { client = tablesInfo });
@@ -373,8 +366,7 @@ namespace Syncfusion.TenantManagement.Controllers
             {
                 case DatabaseType.MSSQL:
                     SQLConnectionHelper objMYHelper = new SQLConnectionHelper();
-                    string sqlConnString;
-                    sqlConnString = objMYHelper.GenerateConnectionStringFromDBCongifuration(connectionDetails, false, true).ReturnValue as string;
+                    string sqlConnString = objMYHelper.GenerateConnectionStringFromDBCongifuration(connectionDetails, false, true).ReturnValue as string;
                     FileInfo sqlTablesScript = new FileInfo(rootPath + WebConfigurationManager.AppSettings["SystemConfigurationPath"] + "OnPremise/" + GlobalAppSettings.GetDescription(DatabaseType.MSSQL) + "/" + ServerSetup.SqlTables);
                     string sqlQuery = System.IO.File.ReadAllText(sqlTablesScript.FullName).TrimEnd();
                     result = objMYHelper.CreateTableInDatabase(sqlConnString, sqlQuery);
@@ -389,8 +381,7 @@ namespace Syncfusion.TenantManagement.Controllers
                     return Json(new { Data = sqlConnectionStrings });
                 case DatabaseType.PostgreSQL:
                     PostgreSQLConnectionHelper objPGHelper = new PostgreSQLConnectionHelper();
-                    string pgConnString;
-                    pgConnString = objPGHelper.GenerateConnectionStringFromDBCongifuration(connectionDetails, false, true).ReturnValue as string;
+                    string pgConnString = objPGHelper.GenerateConnectionStringFromDBCongifuration(connectionDetails, false, true).ReturnValue as string;
                     FileInfo pgtablesScript = new FileInfo(rootPath + WebConfigurationManager.AppSettings["SystemConfigurationPath"] + "OnPremise/" + GlobalAppSettings.GetDescription(DatabaseType.PostgreSQL) + "/" + ServerSetup.PostgreSqlTables);
                     string pgQuery = System.IO.File.ReadAllText(pgtablesScript.FullName).TrimEnd();
                     result = objPGHelper.CreateTableInDatabase(pgConnString, pgQuery);
@@ -423,8 +414,6 @@ namespace Syncfusion.TenantManagement.Controllers
             {
                 var result = new Result();
                 string connectionString = string.Empty;
-                List<string> databaseNames = new List<string>();
-                string database = string.Empty;
 
                 switch (dbDetails.ServerType)
                 {
@@ -626,19 +615,17 @@ namespace Syncfusion.TenantManagement.Controllers
             {
                 var systemsetting = JsonConvert.DeserializeObject<SystemSettings>(systemSettingsData);
                 var databaseConfig = intermediateDatabaseDetails != null ? JsonConvert.DeserializeObject<SystemSettings>(intermediateDatabaseDetails) : null ;
-                TenantStartupToken startupTokenInfo = new TenantStartupToken();
-                TenantPersonalInformation Tenantinfo = new TenantPersonalInformation();
+                TenantStartupToken startupTokenInfo;
+                TenantPersonalInformation Tenantinfo;
                 TenantPersonalInformation tenantdetails = new TenantPersonalInformation();
-                User userInfo = new User();
+                User userInfo;
                 string dnsurl = string.Empty;
 
                 if (string.IsNullOrWhiteSpace(tenantDetails))
                 {
                     //Default
-                    string tenantName;
-                    TenantType tenantType = TenantType.Standalone;
-                    tenantName = "Bold Reports On-Premise";
-                    tenantType = TenantType.BoldReports_OnPremise_Integration;
+                    string tenantName = "Bold Reports On-Premise";
+                    TenantType tenantType = TenantType.BoldReports_OnPremise_Integration;
 
                     userInfo = new UserManagement().FindUserByEmail(userEmail);
 
@@ -684,8 +671,7 @@ namespace Syncfusion.TenantManagement.Controllers
                 }
                 var clientSecret = new TenantRegistrationManagement().GetClientSecret();
                 var addtenant = new TenantRegistrationManagement().AddTenant(userInfo.UserId, Tenantinfo);
-                Result clientConfigineInfo = new Result();
-                clientConfigineInfo = new TenantRegistrationManagement().AddTenantInformation((Guid)addtenant.ReturnValue, Tenantinfo, clientSecret, systemsetting, databaseConfig, blobInfo);
+                Result clientConfigineInfo = new TenantRegistrationManagement().AddTenantInformation((Guid)addtenant.ReturnValue, Tenantinfo, clientSecret, systemsetting, databaseConfig, blobInfo);
                 var tenantinfo = new TenantInfo()
                 {
                     TenantInfoId = (Guid)clientConfigineInfo.ReturnValue,
@@ -793,13 +779,11 @@ namespace Syncfusion.TenantManagement.Controllers
                 ViewBag.listTimeZone = listTimeZone;
                 if (Request.Url != null)
                     ViewBag.DefaultUrl = Request.Url.AbsoluteUri.Replace(Request.Url.AbsolutePath, string.Empty).Replace("http://", string.Empty);
-                int StorageType = 0;
-
                 bool isAzureEnv = GlobalAppSettings.IsAzureApplication();
 
                 ViewBag.selfHosted = CloudAppConfig.IsSelfHosted;
                 ViewBag.IsAzureApplication = isAzureEnv;
-                ViewBag.StorageType = StorageType;
+                ViewBag.StorageType = (int)StorageType.Local;
                 ViewBag.IsNpgsqlExist = AssemblyHelper.IsAssemblyExist("Npgsql.dll");
                 return View("Index");
             }
@@ -819,7 +803,6 @@ namespace Syncfusion.TenantManagement.Controllers
 
             ViewBag.UserEmail = TempData["userEmail"];
             var databaseInfo = new DatabaseConfiguration() { ServerType = GlobalAppSettings.SystemSettings.SqlConfiguration.ServerType };
-            var result = new Result();
 
             switch (GlobalAppSettings.SystemSettings.SqlConfiguration.ServerType)
             {
@@ -830,7 +813,6 @@ namespace Syncfusion.TenantManagement.Controllers
                     databaseInfo = new PostgreSQLConnectionHelper().GenerateDatabaseConfigurationFromConnecctionString(GlobalAppSettings.ConnectionString, true).ReturnValue as DatabaseConfiguration;
                     break;
             }
-            Result appSettingsInfo = GlobalAppSettings.GetSystemSettings();
             var systemSettings = GlobalAppSettings.GetSystemSettings().DataTable.AsEnumerable().Select(a => new { key = a.Field<string>(GlobalAppSettings.DBColumns.DB_SystemSettings.SystemKey), value = a.Field<string>(GlobalAppSettings.DBColumns.DB_SystemSettings.SystemValue) }).ToDictionary(a => a.key, a => a.value);
 
             bool isAzureEnv = GlobalAppSettings.IsAzureApplication();
@@ -866,7 +848,6 @@ namespace Syncfusion.TenantManagement.Controllers
             var connectionDetails = JsonConvert.DeserializeObject<DatabaseConfiguration>(data);
 
             string dbName = connectionDetails.ServerType.ToString().ToLower();
-            var result = new Result();
 
             try
             {

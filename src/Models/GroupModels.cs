@@ -211,7 +211,7 @@ namespace Syncfusion.TenantManagement.Models
             try
             {
                 var AzureADDetail = new UserManagement().GetAzureADDetails();
-                EntityData<Group> activeGroups = new EntityData<Group>();
+                EntityData<Group> activeGroups;
                 // Configured directory details select GetAllGroupList. Otherwise
                 // GetAllGeneralGroups is used.
                 if (AzureADDetail != null)
@@ -423,12 +423,9 @@ namespace Syncfusion.TenantManagement.Models
         {
             try
             {
-                // ToString on a null int? gives an empty string, so an absent value stays null and
-                // no paging is applied. Any given value, including 0, is passed on.
-                var skipCount = string.IsNullOrWhiteSpace(skip.ToString()) ? (int?)null : skip.Value;
-                var takeCount = string.IsNullOrWhiteSpace(take.ToString()) ? (int?)null : take.Value;
+                // An absent skip or take applies no paging. Any given value, including 0, is passed on.
                 int count;
-                var users = _groupManagement.GetAllUsersOfGroup(groupId, sorted, skipCount, takeCount, searchKey, filterCollection, out count);
+                var users = _groupManagement.GetAllUsersOfGroup(groupId, sorted, skip, take, searchKey, filterCollection, out count);
                 return new EntityData<User>
                 {
                     Result = users,

@@ -40,7 +40,6 @@ namespace Syncfusion.TenantManagement.Models
         public bool IsPaymentPending(System.Guid tenantId)
         {
             bool paymentPending = false;
-            Result result = new Result();
             List < ConditionColumn > conditionCollection = new List<ConditionColumn>()
                 {
                     new ConditionColumn
@@ -59,7 +58,7 @@ namespace Syncfusion.TenantManagement.Models
                     ColumnName =  GlobalAppSettings.DBColumns.DB_TenantInfo.TenantStatus,
                 }
             };
-            result = DataProvider.ExecuteReaderQuery(QueryBuilder.SelectRecordsFromTable(GlobalAppSettings.DBColumns.DB_TenantInfo.DB_TableName, selectedColumn, conditionCollection));
+            Result result = DataProvider.ExecuteReaderQuery(QueryBuilder.SelectRecordsFromTable(GlobalAppSettings.DBColumns.DB_TenantInfo.DB_TableName, selectedColumn, conditionCollection));
             // The status column is read as an object and parsed to int, so a null or non-numeric
             // value throws here.
             TenantInfo tenantInfo = result.DataTable.AsEnumerable().Select(row => new TenantInfo()

@@ -77,8 +77,8 @@ namespace Syncfusion.TenantManagement.Models
                 // follows.
                 user.DirectoryTypeId = DirectoryType.System;
 
-                string errorMessage = string.Empty;
-                DateTime createdDate = new DateTime();
+                string errorMessage;
+                DateTime createdDate;
                 LogExtension.LogInfo(string.Empty, "Adding user in user table.", MethodInfo.GetCurrentMethod(), "");
                 Result result = userManagement.AddUser(user, out createdDate, out errorMessage);
                 if (result.Status)

@@ -53,16 +53,12 @@ namespace Syncfusion.TenantManagement.Models
         /// </summary>
         public bool RemoveUserAccessfromTenant(Guid tenantInfoId, List<Guid> selectedUsers)
         {
-            bool result = false;
-            result = _tenantManagement.RemoveUserAccessfromTenant(tenantInfoId, selectedUsers);
-            return result;
+            return _tenantManagement.RemoveUserAccessfromTenant(tenantInfoId, selectedUsers);
         }
 
         public bool GrantUserAccessforTenant(Guid tenantInfoId, Guid userId, List<Guid> selectedUsers)
         {
-            bool result = false;
-            result = _tenantManagement.GrantUserAccessforTenant(tenantInfoId, userId, selectedUsers);
-            return result;
+            return _tenantManagement.GrantUserAccessforTenant(tenantInfoId, userId, selectedUsers);
         }
     }
 }
