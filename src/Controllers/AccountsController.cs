@@ -178,10 +178,10 @@ namespace Syncfusion.TenantManagement.Controllers
                     // If the user has only logged in by username credential, need to authorize the user via consent page
                     if (string.IsNullOrEmpty(accessToken))
                     {
-                        IAuthorizationState authenitcationState = this._webServerClient.ProcessUserAuthorization(Request);
-                        if (authenitcationState != null)
+                        IAuthorizationState authorizationState = this._webServerClient.ProcessUserAuthorization(Request);
+                        if (authorizationState != null)
                         {
-                            var token = JWTHelper.UnProtect(authenitcationState.AccessToken);
+                            var token = JWTHelper.UnProtect(authorizationState.AccessToken);
                             var user = JWTHelper.DeserializeUserClaims(token);
 
                             User existingUser = this._userManagement.FindUserByEmail(user.Email);

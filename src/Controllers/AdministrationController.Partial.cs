@@ -107,7 +107,7 @@ namespace Syncfusion.TenantManagement.Controllers
                 var response = SecurityFunctions.TestAzureConnection(azureDetails.TenantName, azureDetails.ClientId, azureDetails.ClientKey, AzureADDetail.Resource, AzureADDetail.AuthenticationEndpoint, AzureADDetail.APIVersion);
                 if (response.Status)
                 {
-                    _userDetails.SaveAzureADCredentials(azureDetails);
+                    _userManagement.SaveAzureADCredentials(azureDetails);
                 }
                 else
                 {

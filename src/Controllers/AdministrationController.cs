@@ -34,7 +34,7 @@ namespace Syncfusion.TenantManagement.Controllers
         /// <summary>
         /// The user details
         /// </summary>
-        private readonly UserManagement _userDetails = new UserManagement();
+        private readonly UserManagement _userManagement = new UserManagement();
 
         /// <summary>
         /// The tenant management
@@ -95,7 +95,7 @@ namespace Syncfusion.TenantManagement.Controllers
                 // A stored time zone id that is not a system zone shows the server's local zone.
                 ViewBag.SystemTimeZone = TimeZoneInfo.GetSystemTimeZones().FirstOrDefault(s => s.Id.Equals(systemSettings.TimeZone)) ?? TimeZoneInfo.Local;
 
-                var azure = _userDetails.GetAzureADDetails();
+                var azure = _userManagement.GetAzureADDetails();
                 // Without stored Azure AD details, an empty detail object goes to the view so it
                 // can bind fields without null checks.
                 ViewBag.AzureADSetting = azure ?? new AzureADDetail();
@@ -113,12 +113,12 @@ namespace Syncfusion.TenantManagement.Controllers
                 //settings language
                 ConcurrentDictionary<string, LanguageTag> installedLanguages = LanguageHelpers.GetAppLanguages();
 
-                var systemLaguage =
+                var systemLanguages =
                     installedLanguages.Where(a => string.Equals(a.Value.ToString(), systemSettings.Language, StringComparison.CurrentCultureIgnoreCase)).ToList();
 
                 // If no installed language matches the stored language tag, the application
                 // default language is selected instead. When several match, the first key wins.
-                ViewBag.systemLanguage = (systemLaguage.Count == 0) ? LocalizedApplication.Current.DefaultLanguage : systemLaguage.FirstOrDefault().Key;
+                ViewBag.systemLanguage = (systemLanguages.Count == 0) ? LocalizedApplication.Current.DefaultLanguage : systemLanguages.FirstOrDefault().Key;
 
                 ViewBag.languageList = installedLanguages.Select(s =>
                 {

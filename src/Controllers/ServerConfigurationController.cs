@@ -616,7 +616,7 @@ namespace Syncfusion.TenantManagement.Controllers
                 var systemsetting = JsonConvert.DeserializeObject<SystemSettings>(systemSettingsData);
                 var databaseConfig = intermediateDatabaseDetails != null ? JsonConvert.DeserializeObject<SystemSettings>(intermediateDatabaseDetails) : null ;
                 TenantStartupToken startupTokenInfo;
-                TenantPersonalInformation Tenantinfo;
+                TenantPersonalInformation tenantPersonalInfo;
                 TenantPersonalInformation tenantdetails = new TenantPersonalInformation();
                 User userInfo;
                 string dnsurl = string.Empty;
@@ -629,7 +629,7 @@ namespace Syncfusion.TenantManagement.Controllers
 
                     userInfo = new UserManagement().FindUserByEmail(userEmail);
 
-                    Tenantinfo = new TenantPersonalInformation
+                    tenantPersonalInfo = new TenantPersonalInformation
                     {
                         Email = userInfo.Email.ToLower(),
                         FirstName = userInfo.FirstName.ToLower(),
@@ -655,7 +655,7 @@ namespace Syncfusion.TenantManagement.Controllers
                     }
                     LogExtension.LogInfo(string.Empty, "dns url = " + dnsurl + "; cloud app bi url = " + CloudAppConfig.InternalAppBIUrl + "cloud app report url = " + CloudAppConfig.InternalAppReportUrl, System.Reflection.MethodBase.GetCurrentMethod(), "");
 
-                    Tenantinfo = new TenantPersonalInformation
+                    tenantPersonalInfo = new TenantPersonalInformation
                     {
                         Email = userInfo.Email.ToLower(),
                         FirstName = userInfo.FirstName.ToLower(),
@@ -670,11 +670,11 @@ namespace Syncfusion.TenantManagement.Controllers
                 
                 }
                 var clientSecret = new TenantRegistrationManagement().GetClientSecret();
-                var addtenant = new TenantRegistrationManagement().AddTenant(userInfo.UserId, Tenantinfo);
-                Result clientConfigineInfo = new TenantRegistrationManagement().AddTenantInformation((Guid)addtenant.ReturnValue, Tenantinfo, clientSecret, systemsetting, databaseConfig, blobInfo);
+                var addtenant = new TenantRegistrationManagement().AddTenant(userInfo.UserId, tenantPersonalInfo);
+                Result clientConfigInfo = new TenantRegistrationManagement().AddTenantInformation((Guid)addtenant.ReturnValue, tenantPersonalInfo, clientSecret, systemsetting, databaseConfig, blobInfo);
                 var tenantinfo = new TenantInfo()
                 {
-                    TenantInfoId = (Guid)clientConfigineInfo.ReturnValue,
+                    TenantInfoId = (Guid)clientConfigInfo.ReturnValue,
                     RecurringPaymentDate = DateTime.MaxValue,
                     SaaSPlanId = SaaSPlan.CustomPlan_Monthly
                 };
@@ -695,7 +695,7 @@ namespace Syncfusion.TenantManagement.Controllers
                     IsEnterprise = true
                 };
              
-                StorageType storage_type = systemsetting.StorageType == (int)StorageType.AzureBlob ? StorageType.AzureBlob : StorageType.Local;
+                StorageType storageType = systemsetting.StorageType == (int)StorageType.AzureBlob ? StorageType.AzureBlob : StorageType.Local;
 
 
                 tenantInformation.AddCustomPlanDetailForBoldBiTenant(tenantCustomPlanInfo);
@@ -704,13 +704,13 @@ namespace Syncfusion.TenantManagement.Controllers
                 {
                     startupTokenInfo = new TenantStartupToken
                     {
-                        ClientId = ((Guid)clientConfigineInfo.ReturnValue).ToString(),
+                        ClientId = ((Guid)clientConfigInfo.ReturnValue).ToString(),
                         ClientSecret = clientSecret,
-                        StorageAccount = storage_type,
+                        StorageAccount = storageType,
                         AzureBlob = azureData,
                         Email = userInfo.Email,
-                        TenantIdentifier = Tenantinfo.TenantIdentifier,
-                        TenantName = Tenantinfo.TenantName,
+                        TenantIdentifier = tenantPersonalInfo.TenantIdentifier,
+                        TenantName = tenantPersonalInfo.TenantName,
                         IsFirstTenant = true,
                         IsNewDatabase =isNewDatabase,
                         IsNewImDatabase = isNewImDatabase
@@ -720,9 +720,9 @@ namespace Syncfusion.TenantManagement.Controllers
                 {
                     startupTokenInfo = new TenantStartupToken
                     {
-                        ClientId = ((Guid)clientConfigineInfo.ReturnValue).ToString(),
+                        ClientId = ((Guid)clientConfigInfo.ReturnValue).ToString(),
                         ClientSecret = clientSecret,
-                        StorageAccount = storage_type,
+                        StorageAccount = storageType,
                         AzureBlob = azureData,
                         Email = userEmail,
                         TenantIdentifier = tenantdetails.TenantIdentifier,
@@ -732,9 +732,9 @@ namespace Syncfusion.TenantManagement.Controllers
                     };
                 }
                 string generatedtoken = new JwtTokenProvider().GenerateToken(startupTokenInfo);
-                LogExtension.LogInfo(string.Empty, "dns = " + Tenantinfo.DNS, System.Reflection.MethodBase.GetCurrentMethod(), "");
+                LogExtension.LogInfo(string.Empty, "dns = " + tenantPersonalInfo.DNS, System.Reflection.MethodBase.GetCurrentMethod(), "");
 
-                return Json(new { client = new Uri(Tenantinfo.DNS + @"/startup?token=" + generatedtoken) });
+                return Json(new { client = new Uri(tenantPersonalInfo.DNS + @"/startup?token=" + generatedtoken) });
             }
             return View();
         }
@@ -869,9 +869,9 @@ namespace Syncfusion.TenantManagement.Controllers
                 }
                 else if (string.Equals(dbName, "PostgreSQL", StringComparison.OrdinalIgnoreCase))
                 {
-                    PostgreSQLConnectionHelper objMYHelper = new PostgreSQLConnectionHelper();
-                    string connectionString = objMYHelper.GenerateConnectionStringFromDBCongifuration(connectionDetails, false, !connectionDetails.IsNewDatabase).ReturnValue as string;
-                    var r = objMYHelper.CheckDatabaseExists(connectionString, connectionDetails.DatabaseName);
+                    PostgreSQLConnectionHelper objPGHelper = new PostgreSQLConnectionHelper();
+                    string connectionString = objPGHelper.GenerateConnectionStringFromDBCongifuration(connectionDetails, false, !connectionDetails.IsNewDatabase).ReturnValue as string;
+                    var r = objPGHelper.CheckDatabaseExists(connectionString, connectionDetails.DatabaseName);
                     if (r.Status && Convert.ToBoolean(r.ReturnValue))
                     {
                         var returnValue = new { Success = false, Error = "Database name already exists." };

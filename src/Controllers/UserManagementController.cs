@@ -39,7 +39,7 @@ namespace Syncfusion.TenantManagement.Controllers
         /// <summary>
         /// Initialize global User management .
         /// </summary>
-        private readonly UserManagement userDetails = new UserManagement();
+        private readonly UserManagement userManagement = new UserManagement();
 
         /// <summary>
         /// Initialize UserManagementModel.
@@ -53,8 +53,8 @@ namespace Syncfusion.TenantManagement.Controllers
         {
             try
             {
-                this.ViewBag.AzureAD = this.userDetails.GetAzureADDetails();
-                this.ViewBag.LoggedUser = this.userDetails.GetUserName(((ServerPrincipal)this.HttpContext.User).UserId);
+                this.ViewBag.AzureAD = this.userManagement.GetAzureADDetails();
+                this.ViewBag.LoggedUser = this.userManagement.GetUserName(((ServerPrincipal)this.HttpContext.User).UserId);
                 var userList = UserManagementModel.GetAllUserList().Result.ToList();
                 
                 this.ViewBag.UserCount = userList.Count();
@@ -80,22 +80,22 @@ namespace Syncfusion.TenantManagement.Controllers
         /// <returns>Return the response as true/false.</returns>
         public JsonResult UpdatePassword()
         {
-            User getUserName = this.userDetails.FindUserByUserId(Guid.Parse(this.Request["userId"]));
+            User user = this.userManagement.FindUserByUserId(Guid.Parse(this.Request["userId"]));
             try
             {
                 string userId = this.Request["userId"];
-                string userpasword = this.HttpContext.Request["newpassword"];
+                string userPassword = this.HttpContext.Request["newpassword"];
                 string clientip = this.Request.UserHostAddress;
-                userpasword = Convert.ToBase64String(Cryptography.Encryption("\"" + userpasword + "\""));
-                string encryptedValue = _tokenCryptography.Encrypt(userpasword, clientip);
+                userPassword = Convert.ToBase64String(Cryptography.Encryption("\"" + userPassword + "\""));
+                string encryptedValue = _tokenCryptography.Encrypt(userPassword, clientip);
                 ApiResponse response = this.userManagementModel.ChangePassword(Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(encryptedValue)), Guid.Parse(userId));
                 if (response.ApiStatus && ((ServerPrincipal)this.HttpContext.User).UserId == Guid.Parse(this.Request["userId"]))
                 {
-                    this.userManagementModel.PasswordUpdateByUser(this.ControllerContext, Guid.Parse(this.Request["userId"]), getUserName.Email, getUserName.FirstName + " " + getUserName.LastName);
+                    this.userManagementModel.PasswordUpdateByUser(this.ControllerContext, Guid.Parse(this.Request["userId"]), user.Email, user.FirstName + " " + user.LastName);
                 }
                 else if (response.ApiStatus)
                 {
-                    this.userManagementModel.PasswordUpdateByAdmin(this.ControllerContext, Guid.Parse(this.Request["userId"]), getUserName.Email, getUserName.FirstName + " " + getUserName.LastName, Convert.ToString(this.HttpContext.Session["displayName"]));
+                    this.userManagementModel.PasswordUpdateByAdmin(this.ControllerContext, Guid.Parse(this.Request["userId"]), user.Email, user.FirstName + " " + user.LastName, Convert.ToString(this.HttpContext.Session["displayName"]));
                 }
 
                 var jsonResult = new object();
@@ -147,19 +147,19 @@ namespace Syncfusion.TenantManagement.Controllers
                     throw new HttpException(404, "Page Not Found");
                 }
 
-                var userId = this.userDetails.GetUserId(email);
+                var userId = this.userManagement.GetUserId(email);
                 if (userId == Guid.Empty)
                 {
                     throw new HttpException(404, "Page Not Found");
                 }
 
-                User user = this.userDetails.FindUserByUserId(userId);
+                User user = this.userManagement.FindUserByUserId(userId);
                 user.Contact = user.Contact != null ? user.Contact.Trim() : user.Contact;
-                var userGroup = this.userDetails.GetAllGroupsOfUser(userId);
+                var userGroup = this.userManagement.GetAllGroupsOfUser(userId);
                 this.ViewBag.Email = email;
                 this.ViewBag.GroupList = userGroup;
-                this.ViewBag.IsAdUser = this.userDetails.IsAzureADUser(userId);
-                this.ViewBag.LoggedUser = this.userDetails.GetUserName(((ServerPrincipal)this.HttpContext.User).UserId);
+                this.ViewBag.IsAdUser = this.userManagement.IsAzureADUser(userId);
+                this.ViewBag.LoggedUser = this.userManagement.GetUserName(((ServerPrincipal)this.HttpContext.User).UserId);
                 this.ViewBag.UserDetail = user;
                 this.ViewBag.EditUserProfile = -1;
                 this.ViewBag.AdminType = (AdminType)Enum.Parse(typeof(AdminType), this.HttpContext.Session["AdminType"].ToString());
@@ -184,7 +184,7 @@ namespace Syncfusion.TenantManagement.Controllers
             {
                 var userid = Guid.Parse(this.Request["UserId"]);
                 System.Threading.Tasks.Task.Factory.StartNew(() => userManagementModel.RemoveUsersFromTenant(userid));
-                userDetails.DeleteUser(userid);
+                userManagement.DeleteUser(userid);
                 var userList = UserManagementModel.GetAllUserList().Result.ToList();
                 return this.Json(new
                 {

@@ -210,11 +210,11 @@ namespace Syncfusion.TenantManagement.Models
         {
             try
             {
-                var AzureADDetail = new UserManagement().GetAzureADDetails();
+                var azureADDetail = new UserManagement().GetAzureADDetails();
                 EntityData<Group> activeGroups;
                 // Configured directory details select GetAllGroupList. Otherwise
                 // GetAllGeneralGroups is used.
-                if (AzureADDetail != null)
+                if (azureADDetail != null)
                 {
                     activeGroups = GetAllGroupList(sorted, skip, take, searchKey, filterCollection);
                 }
@@ -457,22 +457,22 @@ namespace Syncfusion.TenantManagement.Models
                 var azureDetail = _userManagement.GetAzureADDetails();
                 var allGroups = _groupManagement.GetAllActiveGroups();
                 var allUsersImported = _userManagement.GetAzureActiveDirectoryUserDetail().AsEnumerable().Select(a => Guid.Parse(a.Field<string>(GlobalAppSettings.DBColumns.DB_User.ExternalProviderId))).ToList();
-                var group = 0;
-                foreach (var group2 in selectedGroups)
+                var targetGroupId = 0;
+                foreach (var groupToImport in selectedGroups)
                 {
                     // Names are compared case-insensitively against active groups only, so "Sales"
                     // and "sales" clash, but a group that is no longer active does not.
-                    var isGroupDuplicated = allGroups.Find(f => f.GroupName.ToLower() == group2.GroupName?.ToLower()) != null;
-                    if (string.IsNullOrWhiteSpace(group2.GroupName))
+                    var isGroupDuplicated = allGroups.Find(f => f.GroupName.ToLower() == groupToImport.GroupName?.ToLower()) != null;
+                    if (string.IsNullOrWhiteSpace(groupToImport.GroupName))
                     {
                         var displayMessage = string.Empty;
-                        if (string.IsNullOrWhiteSpace(group2.GroupName))
+                        if (string.IsNullOrWhiteSpace(groupToImport.GroupName))
                         {
                             displayMessage = "Group name should not be empty";
                         }
                         var importModel = new ActiveDirectoryGroupImport()
                         {
-                            GroupName = group2.GroupName,
+                            GroupName = groupToImport.GroupName,
                             DisplayMessage = displayMessage,
                             IsExist = false,
                             IsDuplicated = true
@@ -481,20 +481,20 @@ namespace Syncfusion.TenantManagement.Models
                     }
                     else
                     {
-                        var vallidate = allGroups.Find(f => f.GroupName.ToLower() == group2.GroupName.ToLower());
+                        var existingGroup = allGroups.Find(f => f.GroupName.ToLower() == groupToImport.GroupName.ToLower());
 
-                        if (vallidate != null)
+                        if (existingGroup != null)
                         {
                             var importGroup = new ActiveDirectoryGroupImport()
                             {
-                                GroupName = group2.GroupName,
+                                GroupName = groupToImport.GroupName,
                                 DisplayMessage = (isGroupDuplicated ? "Group name already exists" : string.Empty),
                                 IsExist = false,
                                 IsDuplicated = true
                             };
                             groupImportList.Add(importGroup);
-                            var selectedGroup = _groupManagement.GetGroupByName(group2.GroupName);
-                            group = selectedGroup.GroupId;
+                            var selectedGroup = _groupManagement.GetGroupByName(groupToImport.GroupName);
+                            targetGroupId = selectedGroup.GroupId;
                         }
                     }
                 }
@@ -504,47 +504,47 @@ namespace Syncfusion.TenantManagement.Models
                 if (groupImportList.Count == 0)
                 {
                     var j = 0;
-                    foreach (var importGroup2 in selectedGroups)
+                    foreach (var groupToImport in selectedGroups)
                     {
-                        importStatus.Add(new ActiveDirectoryGroupImportStatus { GroupName = importGroup2.GroupName });
+                        importStatus.Add(new ActiveDirectoryGroupImportStatus { GroupName = groupToImport.GroupName });
                         // j indexes importStatus in step with selectedGroups. It must be increased
                         // once per group, after the counts are stored.
                         importStatus[j].Status = false;
                         var importedUserCount = 0;
                         var failedUserCount = 0;
-                        var groupDescription = importGroup2.GroupDescription;
-                        var groupId = importGroup2.GroupId;
-                        var g = new Group
+                        var groupDescription = groupToImport.GroupDescription;
+                        var groupId = groupToImport.GroupId;
+                        var newGroup = new Group
                         {
-                            GroupName = importGroup2.GroupName,
+                            GroupName = groupToImport.GroupName,
                             GroupDescription = groupDescription,
                             GroupColor = "#ffffff",
                             ExternalProviderId = groupId.ToString(),
                             DirectoryType = DirectoryType.AzureAD
                         };
-                        // The new group's id is kept in group so every member found below is
+                        // The new group's id is kept in targetGroupId so every member found below is
                         // attached to this group and not to one matched during validation.
-                        group = int.Parse(_groupManagement.AddGroup(g).ToString());
+                        targetGroupId = int.Parse(_groupManagement.AddGroup(newGroup).ToString());
                         var users = SecurityFunctions.FindMembersInAzureGroup(groupId, azureDetail.TenantName, azureDetail.ClientId, azureDetail.ClientKey, AzureADDetail.Resource, AzureADDetail.AuthenticationEndpoint, AzureADDetail.APIVersion);
                         foreach (var item in users)
                         {
                             // A member is rejected when its email is non-blank and either already
                             // registered or contains a space. A blank email passes this check.
-                            var validate = (!string.IsNullOrWhiteSpace(item.EmailId) && (_userManagement.IsExistingEmail(item.EmailId) || item.EmailId.Contains(" ")));
-                            var isValidEmail = _userManagement.IsExistingUser(item.EmailId).Value;
+                            var isRejectedEmail = (!string.IsNullOrWhiteSpace(item.EmailId) && (_userManagement.IsExistingEmail(item.EmailId) || item.EmailId.Contains(" ")));
+                            var isExistingUser = _userManagement.IsExistingUser(item.EmailId).Value;
                             // An existing account is only added to the group when its directory id
                             // is in the imported list. An account with the same email but another
                             // origin counts as failed.
-                            if (Boolean.Parse(isValidEmail.ToString()))
+                            if (isExistingUser)
                             {
                                 if (allUsersImported.Contains(item.UserId))
                                 {
                                     importedUserCount++;
                                     var userDetail = _userManagement.FindUserByEmail(item.EmailId);
-                                    var groupDetail = _groupManagement.SearchUserInGroupWithGroupId(userDetail.UserId, group);
+                                    var groupDetail = _groupManagement.SearchUserInGroupWithGroupId(userDetail.UserId, targetGroupId);
                                     if (groupDetail.Count == 0)
                                     {
-                                        _groupManagement.AddUserInGroup(userDetail.UserId, group);
+                                        _groupManagement.AddUserInGroup(userDetail.UserId, targetGroupId);
                                     }
                                 }
                                 else
@@ -552,7 +552,7 @@ namespace Syncfusion.TenantManagement.Models
                                     failedUserCount++;
                                 }
                             }
-                            else if (!validate)
+                            else if (!isRejectedEmail)
                             {
                                 importedUserCount++;
                                 // The same User instance is reused for every new member. Every
@@ -579,7 +579,7 @@ namespace Syncfusion.TenantManagement.Models
                                 // lists this person, the existing account is added to that group
                                 // and no second account is created.
                                 allUsersImported.Add(item.UserId);
-                                _groupManagement.AddUserInGroup(Guid.Parse((userDetails.ReturnValue).ToString()), group);
+                                _groupManagement.AddUserInGroup(Guid.Parse((userDetails.ReturnValue).ToString()), targetGroupId);
                             }
                             else
                             {
@@ -709,13 +709,13 @@ namespace Syncfusion.TenantManagement.Models
                             // as the key. Groups handled before this point stay updated or
                             // deleted, and the counters for them are not reported.
                             allGroupsToBePopulated = new GroupModels().GetAzureADGroups().Result.ToList();
-                            var response1 = new ActiveDirectoryGroupSyncModelResponse
+                            var failedResponse = new ActiveDirectoryGroupSyncModelResponse
                             {
                                 GroupData = new Dictionary<string, List<ActiveDirectoryGroupImport>> {
                             { azureGroup.Message,allGroupsToBePopulated } },
                                 ImportStatus = importStatus
                             };
-                            return response1;
+                            return failedResponse;
                         }
                     }
                 }
@@ -744,14 +744,14 @@ namespace Syncfusion.TenantManagement.Models
                         // Rejected entries are matched to the reloaded groups by exact,
                         // case-sensitive name. An entry whose name matches no active imported
                         // group is left out of the list.
-                        var i = groupImportList.FirstOrDefault(t => t.GroupName == s.GroupName);
-                        if (i == null)
+                        var rejectedGroup = groupImportList.FirstOrDefault(t => t.GroupName == s.GroupName);
+                        if (rejectedGroup == null)
                         {
                             return;
                         }
 
-                        s.IsDuplicated = i.IsDuplicated;
-                        s.DisplayMessage = i.DisplayMessage;
+                        s.IsDuplicated = rejectedGroup.IsDuplicated;
+                        s.DisplayMessage = rejectedGroup.DisplayMessage;
 
                     }));
                     statusMessage += @"Please click OK to check the list behind regarding the invalid or duplicate users.";

@@ -39,8 +39,8 @@ namespace Syncfusion.TenantManagement.Models
                 // The same used-user count is applied to every product, so all plans report the
                 // same used users.
                 int usedUsers = _userManagement.GetAllUsers().Count;
-                int tenantsCount = tenantDetailslist.Where(w => w.TenantType == TenantType.BoldBI).Count();
-                int reportingsCount = tenantDetailslist.Where(w => w.TenantType == TenantType.BoldReports).Count();
+                int dashboardTenantsCount = tenantDetailslist.Where(w => w.TenantType == TenantType.BoldBI).Count();
+                int reportTenantsCount = tenantDetailslist.Where(w => w.TenantType == TenantType.BoldReports).Count();
                 foreach (Product product in coreLicenseSettings.Products)
                 {
                     var activePlan = new Dictionary<string, object>();
@@ -56,18 +56,18 @@ namespace Syncfusion.TenantManagement.Models
                     if (product.TenantType == TenantType.BoldReports)
                     {
                         activePlan.Add("ReportTenants", product.Plan.IsMultiTenant ? "Unlimited" : "1");
-                        activePlan.Add("UsedReportTenants", reportingsCount.ToString("#,##0", CultureInfo.InvariantCulture));
+                        activePlan.Add("UsedReportTenants", reportTenantsCount.ToString("#,##0", CultureInfo.InvariantCulture));
                         // A single-tenant plan allows one tenant, so 3 used reporting tenants
                         // gives 1 - 3 = -2, formatted as "-2".
-                        activePlan.Add("RemainingReportTenants", product.Plan.IsMultiTenant ? "Unlimited" : (1 - reportingsCount).ToString("#,##0", CultureInfo.InvariantCulture));
+                        activePlan.Add("RemainingReportTenants", product.Plan.IsMultiTenant ? "Unlimited" : (1 - reportTenantsCount).ToString("#,##0", CultureInfo.InvariantCulture));
                     }
                     // Each product adds only the tenant keys for its own tenant type; other types
                     // get neither set.
                     if (product.TenantType == TenantType.BoldBI)
                     {
                         activePlan.Add("DashboardTenants", product.Plan.IsMultiTenant ? "Unlimited" : "1");
-                        activePlan.Add("UsedDashboardTenants", tenantsCount.ToString("#,##0", CultureInfo.InvariantCulture));
-                        activePlan.Add("RemainingDashboardTenants", product.Plan.IsMultiTenant ? "Unlimited" : (1 - tenantsCount).ToString("#,##0", CultureInfo.InvariantCulture));
+                        activePlan.Add("UsedDashboardTenants", dashboardTenantsCount.ToString("#,##0", CultureInfo.InvariantCulture));
+                        activePlan.Add("RemainingDashboardTenants", product.Plan.IsMultiTenant ? "Unlimited" : (1 - dashboardTenantsCount).ToString("#,##0", CultureInfo.InvariantCulture));
                     }
                     activePlanDetailsList.Add(activePlan);
                 }

@@ -223,9 +223,9 @@ namespace Syncfusion.TenantManagement.Models
                 string query = string.Empty;
                 // Each row is a separate statement, so an error partway leaves the earlier rows
                 // inserted.
-                foreach(var passwordSetting in systemSettingsList)
+                foreach(var systemSetting in systemSettingsList)
                 {
-                    query = _queryBuilder.AddToTable(GlobalAppSettings.DBColumns.DB_SystemSettings.DB_TableName, passwordSetting);
+                    query = _queryBuilder.AddToTable(GlobalAppSettings.DBColumns.DB_SystemSettings.DB_TableName, systemSetting);
                     _dataProvider.ExecuteNonQuery(query, connectionString);
                 }
             }
