@@ -1,4 +1,5 @@
 using Syncfusion.Server.Base;
+using Syncfusion.Server.Base.DataClasses;
 using Syncfusion.Server.Base.Logger;
 using Syncfusion.Server.Base.Resources.Storage;
 using System;
@@ -16,7 +17,7 @@ namespace Syncfusion.TenantManagement.Controllers
             var baseUrl = Url.Content("~/");
 
             // The application's path, which every request path starts with, is cut off.
-            var path = GlobalAppSettings.SystemSettings.StorageType == 1 ? HttpContext.Request.Url.AbsolutePath.Substring(Url.Action(string.Empty, string.Empty).Length).Replace("/", "\\") :
+            var path = GlobalAppSettings.SystemSettings.StorageType == (int)StorageType.AzureBlob ? HttpContext.Request.Url.AbsolutePath.Substring(Url.Action(string.Empty, string.Empty).Length).Replace("/", "\\") :
                 HttpContext.Request.Url.AbsolutePath.Substring(baseUrl.Length).Replace("/", "\\");
 
             // After the Replace above the path holds backslashes, so splitting on '/' only yields
@@ -45,7 +46,7 @@ namespace Syncfusion.TenantManagement.Controllers
             }
 
             //Download from azure blob if storage mode is azure
-            if (GlobalAppSettings.SystemSettings.StorageType == 1)
+            if (GlobalAppSettings.SystemSettings.StorageType == (int)StorageType.AzureBlob)
             {
                 // The blob key is the storage mode folder plus the request path; a failed download
                 // is reported as 404 whatever the cause.

@@ -4,6 +4,7 @@ using System.Web.Mvc;
 using Syncfusion.Server.Base.Encryption;
 using System.IO;
 using System.Reflection;
+using Syncfusion.Server.Base.DataClasses;
 using Syncfusion.Server.Base.Logger;
 using Syncfusion.Server.Base;
 using Syncfusion.Server.Base.Resources.Storage;
@@ -29,11 +30,11 @@ namespace Syncfusion.TenantManagement.Controllers
             {
                 var url = Url.Content("~/");
 
-                var absolutePath = GlobalAppSettings.SystemSettings.StorageType == 1 ? HttpContext.Request.Url.AbsolutePath : HttpContext.Request.Url.AbsolutePath.TrimStart(url.ToCharArray());
+                var absolutePath = GlobalAppSettings.SystemSettings.StorageType == (int)StorageType.AzureBlob ? HttpContext.Request.Url.AbsolutePath : HttpContext.Request.Url.AbsolutePath.TrimStart(url.ToCharArray());
 
                 var uploadPath = HttpUtility.UrlDecode(absolutePath.Replace("/downloads/", string.Empty).Replace("/", @"\"));
 
-                if (GlobalAppSettings.SystemSettings.StorageType == 1)
+                if (GlobalAppSettings.SystemSettings.StorageType == (int)StorageType.AzureBlob)
                 {
                     if (HasRelativeSegment(uploadPath))
                     {

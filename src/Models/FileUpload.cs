@@ -3,6 +3,7 @@ using System.Linq;
 using System.Web;
 using Newtonsoft.Json;
 using Syncfusion.Server.Base;
+using Syncfusion.Server.Base.DataClasses;
 using Syncfusion.Server.Base.Resources.Storage;
 
 namespace Syncfusion.TenantManagement.Models
@@ -42,7 +43,7 @@ namespace Syncfusion.TenantManagement.Models
                 }
                 Directory.CreateDirectory(Path.GetDirectoryName(localPath));
                 file.SaveAs(localPath);
-                if (GlobalAppSettings.SystemSettings != null && GlobalAppSettings.SystemSettings.StorageType == 1)
+                if (GlobalAppSettings.SystemSettings != null && GlobalAppSettings.SystemSettings.StorageType == (int)StorageType.AzureBlob)
                 {
                     new AzureBlobStorage(GlobalAppSettings.AzureBlob.ConnectionString, GlobalAppSettings.AzureBlob.AzureBlobStorageContainerName)
                         .UploadFromFile(localPath, GlobalAppSettings.GetStorageMode() + "/" + relativePath);

@@ -273,7 +273,7 @@ namespace Syncfusion.TenantManagement.Models
                             GroupName = row.Field<string>(GlobalAppSettings.DBColumns.DB_TMGroup.Name),
                             GroupDescription = row.Field<string>(GlobalAppSettings.DBColumns.DB_TMGroup.Description),
                             GroupColor = row.Field<string>(GlobalAppSettings.DBColumns.DB_TMGroup.Color),
-                            CanDelete = int.Parse(row.Field<object>(GlobalAppSettings.DBColumns.DB_TMGroup.Id).ToString()) == 1 ? false : true,
+                            CanDelete = int.Parse(row.Field<object>(GlobalAppSettings.DBColumns.DB_TMGroup.Id).ToString()) == (int)SystemGroupRole.SuperAdmin ? false : true,
                             DirectoryType = (DirectoryType)int.Parse(row.Field<object>(GlobalAppSettings.DBColumns.DB_TMGroup.DirectoryTypeId).ToString()),
                             UsersCount = GetUsersOfGroup(int.Parse(row.Field<object>(GlobalAppSettings.DBColumns.DB_TMGroup.Id).ToString()), null, null, null, string.Empty, null).Result.ToList().Count,
                         };
@@ -328,7 +328,7 @@ namespace Syncfusion.TenantManagement.Models
                             GroupName = row.Field<string>(GlobalAppSettings.DBColumns.DB_TMGroup.Name),
                             GroupDescription = row.Field<string>(GlobalAppSettings.DBColumns.DB_TMGroup.Description),
                             GroupColor = row.Field<string>(GlobalAppSettings.DBColumns.DB_TMGroup.Color),
-                            CanDelete = int.Parse(row.Field<object>(GlobalAppSettings.DBColumns.DB_TMGroup.Id).ToString()) == 1 ? false : true,
+                            CanDelete = int.Parse(row.Field<object>(GlobalAppSettings.DBColumns.DB_TMGroup.Id).ToString()) == (int)SystemGroupRole.SuperAdmin ? false : true,
                             DirectoryType = (DirectoryType)int.Parse(row.Field<object>(GlobalAppSettings.DBColumns.DB_TMGroup.DirectoryTypeId).ToString()),
                             UsersCount = GetUsersOfGroup(int.Parse(row.Field<object>(GlobalAppSettings.DBColumns.DB_TMGroup.Id).ToString()), null, null, null, string.Empty, null).Result.ToList().Count,
                         };
@@ -389,7 +389,7 @@ namespace Syncfusion.TenantManagement.Models
                             GroupName = row.Field<string>(GlobalAppSettings.DBColumns.DB_TMGroup.Name),
                             GroupDescription = row.Field<string>(GlobalAppSettings.DBColumns.DB_TMGroup.Description),
                             GroupColor = row.Field<string>(GlobalAppSettings.DBColumns.DB_TMGroup.Color),
-                            CanDelete = int.Parse(row.Field<object>(GlobalAppSettings.DBColumns.DB_TMGroup.Id).ToString()) == 1 ? false : true,
+                            CanDelete = int.Parse(row.Field<object>(GlobalAppSettings.DBColumns.DB_TMGroup.Id).ToString()) == (int)SystemGroupRole.SuperAdmin ? false : true,
                             DirectoryType = (DirectoryType)int.Parse(row.Field<object>(GlobalAppSettings.DBColumns.DB_TMGroup.DirectoryTypeId).ToString()),
                             UsersCount = GetUsersOfGroup(int.Parse(row.Field<object>(GlobalAppSettings.DBColumns.DB_TMGroup.Id).ToString()), null, null, null, string.Empty, null).Result.ToList().Count,
                             ExternalProviderId = row.Field<string>(GlobalAppSettings.DBColumns.DB_TMGroup.ExternalProviderId)
